@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace DorteRel.Customs
+{
+    /// <summary>
+    /// Entry subclass with no members of its own.
+    /// </summary>
+    public class FrameEntry : Entry
+    {
+        public FrameEntry ()
+        {
+        }
+    }
+}

@@ -1,0 +1,561 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using DorteRel.Customs;
+using DorteRel.Models;
+using DorteRel.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+using Xamarin.Forms.Xaml;
+
+namespace DorteRel.Views
+{
+    [QueryProperty(nameof(MyImei), "Imei")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ObjectMapPage : ContentPage
+    {
+        bool IsSetGeofence, IsMapDisplay;
+        private string myImei { get; set; }
+        public string MyImei
+        {
+            get
+            {
+                return myImei;
+            }
+            set
+            {
+                myImei = value;
+            }
+        }
+        private List<MapElement> removeElements = new List<MapElement>();
+        private List<MapElement> removeZones = new List<MapElement>();
+        private List<Pin> removePins = new List<Pin>();
+        private List<Position> geoFencePositions = new List<Position>();
+        private List<MapElement> TempGeoFence = new List<MapElement>();
+        private List<Zone> CurrentZones = new List<Zone>();
+        private int StrokeWidth = 4;
+        public ObjectMapPage()
+        {
+            InitializeComponent();
+            obj_barreryimg.Margin = new Thickness(0, 0, 30, 0);
+            if (Device.RuntimePlatform == "iOS")
+            {
+                StrokeWidth = Constants.IOS_STROKE_WIDTH;
+            }
+            else if (Device.RuntimePlatform == "Android")
+            {
+                StrokeWidth = Constants.ANDROID_STROKE_WIDTH;
+            }
+        }
+        GPSObject prevObject = null;
+        protected override void OnAppearing()
+        {
+            var currentObj = Helper.myObjects.FirstOrDefault(s => s.Imei == MyImei);
+            if (currentObj != null)
+            {
+                obj_name.Text = currentObj.Name;
+                if (currentObj.Device == "ABLTE" || currentObj.Device == "GTLTE")
+                {
+                    stk_command.IsVisible = true;
+                }
+                else
+                {
+                    stk_command.IsVisible = false;
+                }
+            }
+            // Clears every map element, zones included, and resets the shared trail history so the
+            // page starts each visit with an empty trail.
+            this.map.MapElements.Clear();
+            Helper.ObjectPositions.Clear();
+            IsMapDisplay = true;
+            Task.Run(() =>
+            {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    DrawGeoFences();
+                    // Runs on the UI thread, so each await yields between refreshes instead of
+                    // blocking. The loop stops once OnDisappearing clears IsMapDisplay or the
+                    // "User" property becomes null. Exceptions from a refresh are swallowed so a
+                    // single failed poll does not end polling.
+                    while (IsMapDisplay && Application.Current.Properties["User"] != null)
+                    {
+                        try
+                        {
+                            await RefreshObjects();
+                        }
+                        catch {};
+                        await Task.Delay(Constants.MAP_INTERVAL);
+                    }
+                });
+            });
+            base.OnAppearing();
+        }
+        protected override void OnDisappearing()
+        {
+            IsMapDisplay = false;
+            ClearMapElements();
+            prevObject = null;
+            base.OnDisappearing();
+        }
+        private async Task<bool> RefreshObjects()
+        {
+            var userSetting = await Helper.GetSetting();
+            var obj = Helper.myObjects.FirstOrDefault(s => s.Imei == myImei);
+            // Skips the redraw when the tracker timestamp has not changed since the last drawn
+            // object. If the object is missing from Helper.myObjects while prevObject is set, obj
+            // is null here.
+            if(prevObject != null 
+                && obj.Data?.dt_tracker == prevObject.Data?.dt_tracker)
+            {
+                return false;
+            }
+            prevObject = obj;
+            // A latitude or longitude of exactly zero is treated as no fix; the trail is then left
+            // unchanged, but the existing trail is still redrawn below.
+            if (obj != null && obj.Data != null 
+                && obj.Data.lat != 0 && obj.Data.lng != 0 )
+            {
+                obj_update.Text = "Last updated: " + Helper.ConvertTimeZoneToDeviceTime(obj.Data.dt_tracker).ToString();
+                obj_status.Text = "Status: " + obj.StatusString;
+                try
+                {
+                    // Maps a 0 to 100 battery percentage onto a 30-unit bar by shrinking the right
+                    // margin. For example, 50% gives 15, so the margin becomes 15.
+                    int batteryLength = (int)((obj.Data.battery * 30) / 100);
+                    obj_barreryimg.Margin = new Thickness(0, 0, 30 - batteryLength, 0);
+                    obj_battery.Text = string.Format("{0}%", (int)(obj.Data.battery));
+                    if (obj.Data.battery < 20)
+                    {
+                        obj_barreryimg.Color = Color.Red;
+                    }
+                    else
+                    {
+                        obj_barreryimg.Color = Color.FromHex("#00c000");
+                    }
+                }
+                catch { };
+                
+                //------------ Update Object positions --------------------
+
+                if (Helper.ObjectPositions.ContainsKey(obj.Imei))
+                {
+                    var pos = Helper.ObjectPositions[obj.Imei];
+                    // Appends a point only when its timestamp differs from the newest stored one,
+                    // so repeated polls of the same fix add nothing.
+                    if ((pos.Last().dt_tracker - obj.Data.dt_tracker).TotalSeconds != 0)
+                    {
+                        pos.Add(obj.Data);
+                        // Keeps at most the four most recent points per device; the oldest point
+                        // is dropped first.
+                        if (pos.Count > 4)
+                        {
+                            pos.RemoveAt(0);
+                        }
+                    }
+                    
+                }
+                else
+                {
+                    Helper.ObjectPositions.Add(obj.Imei, new List<GPSObjectInfo> { obj.Data });
+                }
+            }
+            // Removes the previous pins and trail before redrawing, so each pass shows exactly one
+            // pin per tracked device.
+            ClearMapElements();
+            int iCount = 0;
+            foreach (var objPos in Helper.ObjectPositions)
+            {
+                var myObj = Helper.myObjects.FirstOrDefault(s => s.Imei == objPos.Key);
+                Color color = Color.Red;
+                string imgUrl = "DorteRel.arrow_red.png";
+                // Status codes: "m" is green, "i" is blue, and anything else, "s" included, keeps
+                // the red color and the red arrow.
+                if (myObj.Status == "m")
+                {
+                    color = Color.Green;
+                    imgUrl = "DorteRel.arrow_green.png";
+                }
+                else if (myObj.Status == "s")
+                {
+                    color = Color.Red;
+                }
+                else if (myObj.Status == "i")
+                {
+                    color = Color.Blue;
+                    imgUrl = "DorteRel.arrow_blue.png";
+                }
+                using (var stream = this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream(imgUrl))
+                {
+                    // A trail is drawn only with three or more points, so a device needs several
+                    // distinct fixes before its line appears.
+                    if (objPos.Value.Count > 2)
+                    {
+                        var polyLine = new Polyline
+                        {
+                            StrokeColor = Color.LawnGreen,
+                            StrokeWidth = StrokeWidth,
+                        };
+                        foreach (var pol in objPos.Value)
+                        {
+                            polyLine.Geopath.Add(new Position(pol.lat, pol.lng));
+                        }
+                        map.MapElements.Add(polyLine);
+                        removeElements.Add(polyLine);
+                    }
+                    var geoObjInfo = objPos.Value.Last();
+                    var lbl_text = myObj.Name + "(" + geoObjInfo.speed.ToString() +" "+ userSetting.GetSpeedUnit()+ ")";
+                    // Rotates the arrow by the device's current heading. The heading comes from
+                    // myObj.Data rather than from the stored trail point.
+                    var obj_img = Helper.GetImageWithString(stream, (int)myObj.Data.angle, lbl_text);
+                    var pin = new CustomPin()
+                    {
+                        Label = lbl_text,
+                        Name = myObj.Name,
+                        Address = "",
+                        Type = PinType.Place,
+                        Info = myObj,
+                        Image = obj_img,
+                        Position = new Position(geoObjInfo.lat, geoObjInfo.lng),
+                    };
+                    // Recentres the map on every redraw, keeping the current zoom radius.
+                    SetPosition(pin.Position);
+                    if (map.CustomPins == null)
+                    {
+                        map.CustomPins = new List<CustomPin>();
+                    }
+                    
+                    map.CustomPins.Add(pin);
+                    map.Pins.Add(pin);
+                    removePins.Add(pin);
+                }
+                iCount++;
+            }
+            return true;
+
+        }
+        public void ClearMapElements()
+        {
+            foreach(var ele in removeElements)
+            {
+                map.MapElements.Remove(ele);
+            }
+            foreach(var pin in removePins)
+            {
+                // removePins is never emptied, so stale pins are removed again on every pass.
+                // Removing an item that is not present from a list has no effect.
+                map.CustomPins.Remove((CustomPin)pin);
+                map.Pins.Remove(pin);
+            }
+        }
+        /// <summary>
+        /// Removes the zone polygons drawn earlier and redraws them from the server. Only the zone
+        /// whose name matches selected is outlined in blue. IsRefresh false keeps the picker's
+        /// items, so its selection is not reset.
+        /// </summary>
+        public async void DrawGeoFences(bool IsRefresh = true, string selected="")
+        {
+            foreach(var m in removeZones)
+            {
+                map.MapElements.Remove(m);
+            }
+            var ws = new WebService();
+            var zone = await ws.GetZones();
+            if (zone != null)
+            {
+                CurrentZones = zone;
+                foreach(var z in zone)
+                {
+                    IList<Position> geofencePositions = new List<Position>();
+                    // Vertices is a flat comma list of lat,lng pairs, e.g. "1.5,2.5,3.5,4.5" gives
+                    // two positions. Parsing uses the current culture.
+                    var strPolys = z.Vertices.Split(',');
+                    for (int i = 0; i < strPolys.Length; i += 2)
+                    {
+                        var lat = double.Parse(strPolys[i]);
+                        var lng = double.Parse(strPolys[i + 1]);
+                        Position position = new Position(lat, lng);
+                        geofencePositions.Add(position);
+                    }
+                    Color color = Color.Red;
+                    if(z.ZoneName == selected)
+                    {
+                        color= Color.DodgerBlue;
+                    }
+                    var polygons = new Polygon
+                    {
+                        StrokeColor = color,
+                        StrokeWidth = 4f,
+                        FillColor = Color.FromHex("#77FF0000")
+                    };
+
+                    foreach (var gminfo in geofencePositions)
+                    {
+                        polygons.Geopath.Add(gminfo);
+                    }
+                    Helper.GetCenterPosition(geofencePositions.ToList());
+                    removeZones.Add(polygons);
+                    map.MapElements.Add(polygons);
+                }
+                if (IsRefresh)
+                {
+                    pic_zone.ItemsSource = zone.Select(s => s.ZoneName).ToList();
+                }
+            }
+        }
+        public async void SetPosition(Position pos)
+        {
+            if (map.VisibleRegion != null)
+            {
+                var mapSpan = MapSpan.FromCenterAndRadius(pos, map.VisibleRegion.Radius);
+                map.MoveToRegion(mapSpan);
+            }
+            else
+            {
+                // When no region is known yet, opens with a span of 0.04 degrees around the
+                // position.
+                var mapSpan = new MapSpan(pos, 0.04, 0.04);
+                map.MoveToRegion(mapSpan);
+            }
+        }
+        private async void map_MapClicked(object sender, MapClickedEventArgs e)
+        {
+            if (IsSetGeofence)
+            {
+                geoFencePositions.Add(e.Position);
+                DrawGeoFenceTemp();
+            }
+        }
+        private void DrawGeoFenceTemp()
+        {
+            // The temporary shape is rebuilt from scratch on every tap. One point draws nothing,
+            // two draw a line, and three or more draw a filled polygon.
+            ClearGeoFenceSet();
+            if (geoFencePositions.Count == 1)
+            {
+            }
+            else if (geoFencePositions.Count == 2)
+            {
+                var polyLine = new Polyline
+                {
+                    StrokeWidth = 4f,
+                    StrokeColor = Color.DodgerBlue
+                };
+                foreach (var pol in geoFencePositions)
+                {
+                    polyLine.Geopath.Add(pol);
+                }
+                TempGeoFence.Add(polyLine);
+                map.MapElements.Add(polyLine);
+            }
+            else 
+            {
+                var polygon = new Polygon
+                {
+                    StrokeColor = Color.DodgerBlue,
+                    StrokeWidth = 4f,
+                    FillColor = Color.FromHex("#771E90FF")
+                };
+                foreach (var pol in geoFencePositions)
+                {
+                    polygon.Geopath.Add(pol);
+                }
+                TempGeoFence.Add(polygon);
+                map.MapElements.Add(polygon);
+            }
+        }
+        private void Clear_Clicked(object sender, EventArgs e)
+        {
+            ClearGeoFenceSet();
+            geoFencePositions.Clear();
+        }
+        private void ClearGeoFenceSet()
+        {
+            if(TempGeoFence!=null)
+            {
+                foreach (var pol in TempGeoFence)
+                {
+                    map.MapElements.Remove(pol);
+                }
+                TempGeoFence.Clear();
+            }
+        }
+        
+        private async void Save_Clicked(object sender, EventArgs e)
+        {
+            // A zone needs at least three points to form a polygon.
+            if (geoFencePositions.Count > 2)
+            {
+                if (string.IsNullOrEmpty(txt_zonename.Text))
+                {
+                    DependencyService.Get<Toast>().Show("Please enter the zone name.");
+                    return;
+                }
+
+                var isOkay = await DisplayAlert("Question?", "Would you like to create a new zone?", "Yes", "No");
+                if (isOkay)
+                {
+                    // Flattens the points into the same lat,lng,lat,lng order that DrawGeoFences
+                    // parses.
+                    var strPosVertices = new List<double>();
+                    foreach (var pos in geoFencePositions)
+                    {
+                        strPosVertices.Add(pos.Latitude);
+                        strPosVertices.Add(pos.Longitude);
+                    }
+                    string vertices = string.Join(",",strPosVertices);
+                    ai.IsRunning = true;
+                    aiLayout.IsVisible = true;
+                    // The first radio option means "zone_in"; rad_z_2 selects "zone_out".
+                    string zoneType = "zone_in";
+                    if (rad_z_2.IsChecked)
+                    {
+                        zoneType = "zone_out";
+                    }
+                    var ws = new WebService();
+                    var isSuccess = await ws.CreateZone(txt_zonename.Text, zoneType,vertices);
+                    if (isSuccess)
+                    {
+                        txt_zonename.Text = "";
+                        DrawGeoFences();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Warning", "There was an error to process the request. Please try again."+Constants.CONTACT_MESSAGE, "Cancel");
+                    }
+                    // Drawing mode is left on both success and failure, so a failed save discards
+                    // the drawn points.
+                    CancelGeoFence();
+                    ai.IsRunning = false;
+                    aiLayout.IsVisible = false;
+                }
+            }
+            else
+            {
+                DependencyService.Get<Toast>().Show("Not enough points");
+            }
+        }
+        private void CancelGeoFence()
+        {
+            ClearGeoFenceSet();
+            geoFencePositions.Clear();
+            IsSetGeofence = false;
+            stk_geofense.IsVisible = false;
+            stk_clear.IsVisible = false;
+        }
+        private void Cancel_Clicked(object sender, EventArgs e)
+        {
+            CancelGeoFence();
+        }
+        private void GeoFence_Clicked(object sender, EventArgs e)
+        {
+            if (IsSetGeofence)
+            {
+                CancelGeoFence();
+            }
+            else
+            {
+                IsSetGeofence = true;
+                stk_geofense.IsVisible = true;
+                stk_clear.IsVisible = true;
+            }
+        }
+        private void MapType_Changed(object sender, EventArgs e)
+        {
+            var btn = sender as Label;
+            // btn is dereferenced here before the null check below, so a sender that is not a
+            // Label throws at this line.
+            var layout = btn.Parent;
+            if (btn != null)
+            {
+                var type = btn.Text;
+                switch (type)
+                {
+                    case "Road":
+                        {
+                            map.MapType = MapType.Street;
+                            box1.Color = (Color)Application.Current.Resources["Primary"];
+                            box2.Color = Color.White;
+                            box3.Color = Color.White;
+                            lbl1.TextColor = Color.White;
+                            lbl2.TextColor = (Color)Application.Current.Resources["Primary"];
+                            lbl3.TextColor = (Color)Application.Current.Resources["Primary"];
+
+                        }
+                        break;
+                    case "Satellite":
+                        {
+                            map.MapType = MapType.Satellite;
+                            box2.Color = (Color)Application.Current.Resources["Primary"];
+                            box1.Color = Color.White;
+                            box3.Color = Color.White;
+                            lbl2.TextColor = Color.White;
+                            lbl1.TextColor = (Color)Application.Current.Resources["Primary"];
+                            lbl3.TextColor = (Color)Application.Current.Resources["Primary"];
+                        }
+                        break;
+                    // Matched against the label text exactly as spelled.
+                    case "Hybird":
+                        {
+                            map.MapType = MapType.Hybrid;
+                            box3.Color = (Color)Application.Current.Resources["Primary"];
+                            box1.Color = Color.White;
+                            box2.Color = Color.White;
+                            lbl3.TextColor = Color.White;
+                            lbl2.TextColor = (Color)Application.Current.Resources["Primary"];
+                            lbl1.TextColor = (Color)Application.Current.Resources["Primary"];
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+
+        private void pic_zone_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if(pic_zone.SelectedIndex>=0)
+            {
+                // Assumes the picker items are in the same order as CurrentZones. DrawGeoFences
+                // sets both from the same list.
+                var selectedZone = CurrentZones[pic_zone.SelectedIndex];
+                DrawGeoFences(IsRefresh: false, selected: selectedZone.ZoneName);
+            }
+        }
+
+        private async void RemoveZone_Tapped(object sender, EventArgs e)
+        {
+            if(pic_zone.SelectedIndex >=0)
+            {
+                var selectedZone = CurrentZones[pic_zone.SelectedIndex];
+                var isOk = await DisplayAlert("Question", "Are you sure to remove this zone?", "Yes", "No");
+                if(isOk)
+                {
+                    var ws = new WebService();
+                    var isSuccess = await ws.DeleteZone(zoneID: selectedZone.ZoneId);
+                    if(isSuccess)
+                    {
+                        DependencyService.Get<Toast>().Show("The zone "+selectedZone.ZoneName+" was successfully removed.");
+                        // Reloads zones and the picker items, so the selection index no longer
+                        // points at the deleted zone.
+                        DrawGeoFences(IsRefresh: true);
+                        CancelGeoFence();
+                    }
+                }
+            }
+        }
+
+        private async void Info_Clicked(object sender, EventArgs e)
+        {
+            // The Imei query value is read by the target page, in the same way this page receives
+            // its own through QueryProperty.
+            await Shell.Current.GoToAsync("ObjectDetailPage?Imei=" + myImei);
+        }
+
+        private async void Command_Clicked(object sender, EventArgs e)
+        {
+            await Shell.Current.GoToAsync("ObjectCommandPage?Imei=" + myImei);
+        }
+    }
+}
