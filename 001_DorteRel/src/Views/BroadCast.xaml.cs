@@ -10,7 +10,7 @@ namespace DorteRel.Views
     {
         public BroadCast()
         {
-            // Needed before use, since it builds the web view that binds Source to the BroadCast
+            // Needed before use, since it builds the web view that binds Source to the Source
             // property.
             InitializeComponent();
         }

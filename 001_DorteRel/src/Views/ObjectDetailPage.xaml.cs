@@ -18,11 +18,6 @@ namespace DorteRel.Views {
                 myImei = value;
             }
         }
-        public ObjectDetailPage() {
-            InitializeComponent();
-        }
-
-
         /// <summary>
         /// Runs on every appearance, so returning to the page reloads both the ads and the device
         /// values.

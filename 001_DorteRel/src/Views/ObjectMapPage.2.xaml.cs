@@ -6,12 +6,22 @@ namespace DorteRel.Views
 {
     public partial class ObjectMapPage
     {
+        Label obj_name, obj_status, obj_update, obj_battery, lbl1, lbl2, lbl3;
+        CustomMap map;
+        BoxView obj_barreryimg, box1, box2, box3;
+        StackLayout stk_geofense, stk_clear, stk_command, aiLayout;
+        RadioButton rad_z_1, rad_z_2;
+        FrameEntry txt_zonename;
+        Picker pic_zone;
+        Image geo_fence, obj_info;
+        ActivityIndicator ai;
+
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary();
             Resources.Add("LightRadioButtonColor", Color.FromHex("#F3F2F1"));
             Resources.Add("DarkRadioButtonColor", Color.FromHex("#9B9A99"));
-            Resources.Add("ThemeRadioTemplate", new ControlTemplate(LoadThemeRadioTemplate));
+            Resources.Add("ThemeRadioTemplate", CreateRadioButtonTemplate());
 
             Shell.SetNavBarHasShadow(this, true);
             BackgroundColor = Color.White;

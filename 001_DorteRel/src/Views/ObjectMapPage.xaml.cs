@@ -533,7 +533,7 @@ namespace DorteRel.Views
                 if(isOk)
                 {
                     var ws = new WebService();
-                    var isSuccess = await ws.DeleteZone(zoneID: selectedZone.ZoneId);
+                    var isSuccess = await ws.DeleteZone(zoneId: selectedZone.ZoneId);
                     if(isSuccess)
                     {
                         DependencyService.Get<Toast>().Show("The zone "+selectedZone.ZoneName+" was successfully removed.");

@@ -11,28 +11,6 @@ namespace DorteRel.Views
     public partial class SettingPage : ContentPage
     {
         /// <summary>
-        /// コンストラクター
-        /// </summary>
-        public SettingPage()
-        {
-            InitializeComponent();
-            var datatemplate = new DataTemplate(() =>
-            {
-                var image = new Image
-                {
-                    HeightRequest = 300,
-                    WidthRequest = 300,
-                    Source = ImageSource.FromFile("loading.gif")
-                };
-                // The binding replaces the loading image once the item's AdSource resolves; an
-                // item without AdSource leaves the binding with no value.
-                image.SetBinding(Image.SourceProperty, "AdSource");
-                return image;
-            });
-            carousel_ad.ItemTemplate = datatemplate;
-        }
-
-        /// <summary>
         /// ラジオボタン用テンプレート
         /// </summary>
         private ControlTemplate CreateRadioButtonTemplate()

@@ -2,18 +2,12 @@ using System;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXing.Net.Mobile.Forms;
 using System.Net.Sockets;
 using System.Net.Http.Headers;
 namespace DorteRel.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingPage : ContentPage
     {
-        public SettingPage()
-        {
-            InitializeComponent();
-        }
         #region Clickable Ad
         /// <summary>
         /// Builds a fresh row per item; the bindings expect the item to expose ImageUrl and Title
@@ -43,8 +37,6 @@ namespace DorteRel.Views
                     HorizontalOptions = LayoutOptions.Start
                 };
                 adImage.SetBinding(Xamarin.Forms.Image.SourceProperty, "ImageUrl");
-                // The image must stay the first child, because Ad_Tapped reads Children[0] as an
-                // Image and the cast fails otherwise.
                 adLayout.Children.Add(adImage);
 
                 var adTitle = new Label
@@ -59,14 +51,6 @@ namespace DorteRel.Views
 
                 return adLayout;
             });
-        }
-
-        void Ad_Tapped(object sender, System.EventArgs e)
-        {
-            // The image's StyleId is used as the address, and a row whose StyleId is "Empty" opens
-            // nothing. new Uri throws if the text is not an absolute address.
-            if (((Xamarin.Forms.Image)((Xamarin.Forms.StackLayout)sender).Children[0]).StyleId != null && ((Xamarin.Forms.StackLayout)sender).StyleId != "Empty")
-                Device.OpenUri(new Uri(((Xamarin.Forms.Image)((Xamarin.Forms.StackLayout)sender).Children[0]).StyleId));
         }
         #endregion
 

@@ -9,14 +9,8 @@ using DorteRel.Customs;
 
 namespace DorteRel.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingPage : ContentPage
 	{
-		public SettingPage()
-		{
-			InitializeComponent();
-		}
-
 		protected override async void OnAppearing()
 		{
 			LoadAdvertisements();
@@ -204,11 +198,6 @@ namespace DorteRel.Views
 					DependencyService.Get<Toast>().Show("No browser may be installed on your device.");
 				}
 			}
-		}
-
-		void chk_ads_CheckedChanged(object sender, CheckedChangedEventArgs e)
-		{
-
 		}
 	}
 }

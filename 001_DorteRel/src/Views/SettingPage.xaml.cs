@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Versioning;
 using DorteRel.Business_Logic;
-using DorteRel.Views.Blogs;
 using CarouselView.FormsPlugin.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -12,6 +11,13 @@ namespace DorteRel.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingPage : ContentPage
     {
+        Label obj_name;
+        RadioButton rad_mp_1, rad_mp_2, rad_mp_3, rad_iconsize_1, rad_iconsize_2, rad_iconsize_3;
+        RadioButton rad_ud_1, rad_ud_2, rad_uc_1, rad_uc_2, rad_ut_1, rad_ut_2;
+        CheckBox chk_ads, chk_emailnotify, chk_pushnotify;
+        StackLayout stk_ad;
+        CarouselViewControl carousel_ad;
+
         public SettingPage()
         {
 
@@ -34,7 +40,7 @@ namespace DorteRel.Views
             Resources = new ResourceDictionary();
             Resources.Add("LightRadioButtonColor", Color.FromHex("#F3F2F1"));
             Resources.Add("DarkRadioButtonColor", Color.FromHex("#9B9A99"));
-            Resources.Add("ThemeRadioTemplate", new ControlTemplate(LoadThemeRadioTemplate));
+            Resources.Add("ThemeRadioTemplate", CreateRadioButtonTemplate());
 
             Shell.SetNavBarHasShadow(this, true);
             BackgroundColor = Color.White;
@@ -135,7 +141,7 @@ namespace DorteRel.Views
             };
             carousel_ad.SetValue(CarouselViewControl.InfiniteScrollingProperty, true);
             carousel_ad.SetValue(CarouselViewControl.AutoplayIntervalProperty, 3);
-            carousel_ad.SetValue(CarouselViewControl.ItemTemplateProperty, new DataTemplate(LoadAdTemplate));
+            carousel_ad.SetValue(CarouselViewControl.ItemTemplateProperty, AdItemTemplate());
             stk_ad.Children.Add(carousel_ad);
             #endregion
 
