@@ -1,0 +1,183 @@
+// The phone stand-in's commands, one a line: what a user does with the phone. NAME is the page's
+// field name (x:Name); after each command the main loop runs until it is quiet for a moment and
+// the screen is printed.
+using System.Globalization;
+using CarouselView.FormsPlugin.Abstractions;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+
+namespace DorteRel.Device
+{
+    public sealed partial class Phone
+    {
+        public bool Quit { get; private set; }
+
+        public const string Help = "commands: tap TEXT-or-NAME [N] | type NAME-or-PLACEHOLDER TEXT | pick NAME ITEM | swipe NAME POSITION | map LAT LNG | menu TITLE | back | sleep | resume | network on|off | wait SECONDS | show | quit";
+
+        /// <summary>
+        /// Runs one command and returns the screen after it.
+        /// </summary>
+        public string Run(string line)
+        {
+            line = line.Trim();
+            int space = line.IndexOf(' ');
+            string verb = space < 0 ? line : line.Substring(0, space);
+            string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            try
+            {
+                switch (verb)
+                {
+                    case "tap": Tap(rest); break;
+                    case "type": Type(rest); break;
+                    case "pick": Pick(rest); break;
+                    case "swipe": Swipe(rest); break;
+                    case "map": Click(rest); break;
+                    case "menu": Tap(rest); break;
+                    case "back": Back(); break;
+                    case "sleep": App.SendSleep(); break;
+                    case "resume": App.SendResume(); break;
+                    case "network": Connectivity.NetworkAccess = rest == "off" ? NetworkAccess.None : NetworkAccess.Internet; break;
+                    case "wait": Settle(double.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "show": case "": break;
+                    case "quit":
+                        App.SendSleep();
+                        Settle();
+                        Quit = true;
+                        return "";
+                    default: throw new ArgumentException(Help);
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException)
+            {
+                output.WriteLine("? " + e.Message);
+                return Show();
+            }
+            Settle();
+            return Show();
+        }
+
+        /// <summary>
+        /// The targets whose text or name is the key; a key ending in a number N picks the Nth.
+        /// </summary>
+        Target Find(string key, Func<Target, bool> kind)
+        {
+            bool Named(Target t, string k) =>
+                kind(t) && (string.Equals(t.Text?.Trim(), k, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, k, StringComparison.OrdinalIgnoreCase));
+            var all = targets.Where(t => Named(t, key)).ToList();
+            if (all.Count > 0)
+            {
+                return all[0];
+            }
+            int space = key.LastIndexOf(' ');
+            if (space > 0 && int.TryParse(key.Substring(space + 1), out int n) && n > 0)
+            {
+                all = targets.Where(t => Named(t, key.Substring(0, space))).ToList();
+                if (n <= all.Count)
+                {
+                    return all[n - 1];
+                }
+            }
+            throw new ArgumentException("nothing to match on the screen: " + key);
+        }
+
+        /// <summary>
+        /// Splits "KEY WORDS VALUE" at the longest key that a target of the kind answers to.
+        /// </summary>
+        (Target, string) FindWithValue(string text, Func<Target, bool> kind)
+        {
+            string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            for (int i = words.Length; i > 0; i--)
+            {
+                string key = string.Join(" ", words.Take(i));
+                if (targets.Any(t => kind(t) && (string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, key, StringComparison.OrdinalIgnoreCase))))
+                {
+                    return (Find(key, kind), string.Join(" ", words.Skip(i)));
+                }
+            }
+            throw new ArgumentException("nothing to match on the screen: " + text);
+        }
+
+        void Tap(string key) => Find(key, t => t.Tap != null).Tap();
+
+        void Type(string text)
+        {
+            var (target, value) = FindWithValue(text, t => t.Element is Entry);
+            ((Entry)target.Element).Text = value;
+        }
+
+        void Pick(string text)
+        {
+            var (target, value) = FindWithValue(text, t => t.Element is Picker || t.Element is DatePicker || t.Element is TimePicker);
+            switch (target.Element)
+            {
+                case Picker picker:
+                    int index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase))
+                        ?? picker.Items.FirstOrDefault(i => i.Contains(value, StringComparison.OrdinalIgnoreCase)));
+                    if (index < 0) throw new ArgumentException("no such item: " + value);
+                    picker.SelectedIndex = index;
+                    break;
+                case DatePicker date:
+                    date.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    break;
+                case TimePicker time:
+                    time.Time = TimeSpan.ParseExact(value, "hh\\:mm", CultureInfo.InvariantCulture);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A swipe brings the carousel to the item at POSITION (counted from 0).
+        /// </summary>
+        void Swipe(string text)
+        {
+            var (target, value) = FindWithValue(text, t => t.Element is CarouselViewControl || t.Element is Xamarin.Forms.CarouselView);
+            int position = int.Parse(value, CultureInfo.InvariantCulture);
+            if (target.Element is Xamarin.Forms.CarouselView carousel)
+            {
+                carousel.Position = position;
+                carousel.CurrentItem = carousel.ItemsSource.Cast<object>().ElementAt(position);
+            }
+            else
+            {
+                ((CarouselViewControl)target.Element).Position = position;
+            }
+        }
+
+        void Click(string text)
+        {
+            string[] at = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            Map map = visible.SelectMany(p => Descendants(p)).OfType<Map>().LastOrDefault(m => m.IsVisible)
+                ?? throw new ArgumentException("no map on the screen");
+            map.SendMapClicked(new Position(double.Parse(at[0], CultureInfo.InvariantCulture), double.Parse(at[1], CultureInfo.InvariantCulture)));
+        }
+
+        static void Menu(Shell shell, ShellItem item)
+        {
+            if (item is IMenuItemController menuItem)
+            {
+                menuItem.Activate();
+            }
+            else
+            {
+                shell.CurrentItem = item;
+            }
+        }
+
+        /// <summary>
+        /// The back key: it cancels a dialog, else the page goes back as on Android.
+        /// </summary>
+        void Back()
+        {
+            var dialog = Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+            if (dialog is ContentPage page && page.Content is AiForms.Dialogs.Abstractions.DialogView view)
+            {
+                view.DialogNotifier.Cancel();
+            }
+            else
+            {
+                Application.Current.MainPage.SendBackButtonPressed();
+            }
+        }
+    }
+}

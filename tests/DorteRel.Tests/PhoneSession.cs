@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DorteRel.Device;
+using DorteRel.Models;
+using DorteRel.Server;
+using DorteRel.Services;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DorteRel.Tests
+{
+    /// <summary>
+    /// The server stand-in on a free loopback port and the phone stand-in running the app on this
+    /// thread, with a data folder of its own; commands go to the phone as a user types them.
+    /// </summary>
+    public sealed class PhoneSession : IDisposable
+    {
+        public const string User = "demo@dorterel.example";
+        public const string Password = "demo1234";
+
+        public WebApplication Server { get; }
+        public string Url { get; }
+        public string Data { get; } = Path.Combine(Path.GetTempPath(), "dorterel-test-" + Guid.NewGuid().ToString("N"));
+        public StringWriter Output { get; private set; }
+        public Phone Phone { get; private set; }
+        public string Screen { get; private set; }
+
+        public PhoneSession()
+        {
+            Server = ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            Server.StartAsync().Wait();
+            Url = Server.Urls.First();
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the app on the phone, as a user opens it.
+        /// </summary>
+        public string Start()
+        {
+            Helper.myObjects = new List<GPSObject>();
+            Helper.myAds = new List<AdvertisementModel>();
+            Helper.myCommands = new List<GPSCommand>();
+            Helper.myImages = new List<ImageResource>();
+            Helper.ObjectPositions.Clear();
+            App.IsRealtime = true;
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+            Output = new StringWriter();
+            Phone = new Phone(Url, Data, Output);
+            return Screen = Phone.Start();
+        }
+
+        /// <summary>
+        /// Quits the app and opens it again.
+        /// </summary>
+        public string Restart()
+        {
+            Do("quit");
+            Phone.Dispose();
+            return Start();
+        }
+
+        public string Do(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Screen = Phone.Run(command);
+            }
+            return Screen;
+        }
+
+        /// <summary>
+        /// First launch past the broadcast, then the seeded user signs in.
+        /// </summary>
+        public string SignIn()
+        {
+            return Do("tap Cancel", "tap Go To Login >", "tap chk_login", "type txt_username " + User, "type txt_password " + Password, "tap Login");
+        }
+
+        public void Dispose()
+        {
+            Phone.Dispose();
+            Server.StopAsync().Wait();
+            Directory.Delete(Data, true);
+        }
+    }
+}
