@@ -37,7 +37,7 @@ namespace DorteRel.Device
                     case "back": Back(); break;
                     case "sleep": App.SendSleep(); break;
                     case "resume": App.SendResume(); break;
-                    case "network": Connectivity.NetworkAccess = rest == "off" ? NetworkAccess.None : NetworkAccess.Internet; break;
+                    case "network": Network(rest == "off"); break;
                     case "wait": Settle(double.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "show": case "": break;
                     case "quit":
@@ -150,6 +150,17 @@ namespace DorteRel.Device
             Map map = visible.SelectMany(p => Descendants(p)).OfType<Map>().LastOrDefault(m => m.IsVisible)
                 ?? throw new ArgumentException("no map on the screen");
             map.SendMapClicked(new Position(double.Parse(at[0], CultureInfo.InvariantCulture), double.Parse(at[1], CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// The phone's network switch; like a phone's, it stays as set when the app restarts.
+        /// </summary>
+        void Network(bool off)
+        {
+            string file = Path.Combine(data, "network-off");
+            if (off) File.WriteAllText(file, "");
+            else File.Delete(file);
+            Connectivity.NetworkAccess = off ? NetworkAccess.None : NetworkAccess.Internet;
         }
 
         static void Menu(Shell shell, ShellItem item)

@@ -169,7 +169,8 @@ namespace DorteRel.Device
                     targets.Add(new Target { Text = radio.Content?.ToString(), Name = name, Element = radio, Tap = () => radio.IsChecked = true });
                     return;
                 case Picker picker:
-                    lines.Add($"{name ?? picker.Title}: {picker.SelectedItem?.ToString() ?? "-"} {{{string.Join(" | ", picker.Items)}}}");
+                    string items = picker.Items.Count <= 12 ? string.Join(" | ", picker.Items) : $"{picker.Items.Count} items";
+                    lines.Add($"{name ?? picker.Title}: {picker.SelectedItem?.ToString() ?? "-"} {{{items}}}");
                     targets.Add(new Target { Text = picker.Title, Name = name, Element = picker });
                     return;
                 case DatePicker date:
@@ -196,9 +197,9 @@ namespace DorteRel.Device
                         lines.Add($"[{handler}]");
                         AddTap(handler, name, image, image);
                     }
-                    else if (image.Source is FileImageSource file)
+                    else if (image.Source is FileImageSource || image.Source is UriImageSource)
                     {
-                        lines.Add($"<{file.File}>");
+                        lines.Add($"<{(image.Source as FileImageSource)?.File ?? ((UriImageSource)image.Source).Uri.AbsoluteUri}>");
                     }
                     return;
                 case BoxView bar when bar.Parent is Frame frame && frame.WidthRequest > 0:

@@ -54,6 +54,7 @@ namespace DorteRel.Device
             DependencyService.RegisterSingleton<Toast>(new PhoneToast(output));
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alerts.Add(alert));
             Xamarin.Essentials.Platform.Init(data);
+            Xamarin.Essentials.Connectivity.NetworkAccess = File.Exists(Path.Combine(data, "network-off")) ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet;
             Constants.MAIN_SERVER_URL = server;
 
             App = new App();
@@ -71,6 +72,7 @@ namespace DorteRel.Device
             TimeSpan quiet = TimeSpan.FromMilliseconds(400), longest = TimeSpan.FromSeconds(seconds > 0 ? seconds : 15);
             while (clock.Elapsed < longest)
             {
+                Realise();
                 TimeSpan wait = seconds > 0 ? longest - clock.Elapsed : quiet;
                 if (!posted.Wait(wait < TimeSpan.Zero ? TimeSpan.Zero : wait))
                 {
@@ -87,10 +89,8 @@ namespace DorteRel.Device
                     {
                         Console.Error.WriteLine("APP ERROR " + e);
                     }
-                    Realise();
                 }
             }
-            Realise();
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace DorteRel.Device
         public Color GetNamedColor(string name) => Color.Default;
         public void QuitApplication() => Quit = true;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 20));
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on this phone.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage(Path.Combine(data, "storage"));
         public void OpenUriAction(Uri uri) => output.WriteLine("BROWSER " + uri.AbsoluteUri);
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
@@ -264,6 +264,24 @@ namespace DorteRel.Device
                 timer = new Timer(_ => phone.Post(() => SendSignals()), null, 0, 16);
 
             protected override void DisableTimer() => timer?.Dispose();
+        }
+
+        /// <summary>
+        /// The app's own storage (the image cache): a folder in the data folder.
+        /// </summary>
+        sealed class AppStorage : IIsolatedStorageFile
+        {
+            readonly string root;
+
+            public AppStorage(string root) => this.root = root;
+
+            string Full(string path) => Path.Combine(root, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(Full(path)));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         sealed class PhoneInfo : DeviceInfo

@@ -48,7 +48,6 @@ namespace DorteRel.Tests
             Helper.myImages = new List<ImageResource>();
             Helper.ObjectPositions.Clear();
             App.IsRealtime = true;
-            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
             Output = new StringWriter();
             Phone = new Phone(Url, Data, Output);
             return Screen = Phone.Start();
