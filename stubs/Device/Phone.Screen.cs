@@ -204,7 +204,7 @@ namespace DorteRel.Device
                     return;
                 case BoxView bar when bar.Parent is Frame frame && frame.WidthRequest > 0:
                     double filled = (frame.WidthRequest - bar.Margin.Left - bar.Margin.Right) / frame.WidthRequest;
-                    lines.Add($"bar {filled:P0} {ColorName(bar.Color)}");
+                    lines.Add($"bar {filled * 100:0}% {ColorName(bar.Color)}");
                     return;
                 case CarouselViewControl carousel:
                     var slides = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
@@ -266,7 +266,9 @@ namespace DorteRel.Device
             lines.Add($"map {map.MapType}: " + (region == null ? "no region" : $"centre {Place(region.Center)}, radius {region.Radius.Kilometers.ToString("0.##", CultureInfo.InvariantCulture)} km"));
             foreach (Pin pin in map.Pins)
             {
-                lines.Add($"pin {pin.Label} at {Place(pin.Position)}");
+                // The head's history map draws a route pin by its type.
+                string label = pin is Customs.HistoryRoutePin route ? $"{route.Route} {route.RouteTime}" : pin.Label;
+                lines.Add($"pin {label} at {Place(pin.Position)}");
             }
             foreach (MapElement shape in map.MapElements)
             {
@@ -343,7 +345,7 @@ namespace DorteRel.Device
                 if (tap != null)
                 {
                     var handler = typeof(TapGestureRecognizer).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(tap) as Delegate;
-                    return handler?.GetInvocationList()[0].Method.Name ?? "tap";
+                    return handler?.GetInvocationList()[0].Method.Name;
                 }
             }
             return null;

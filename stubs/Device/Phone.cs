@@ -4,6 +4,7 @@
 // view reports Navigated for each new source. Run(command) takes one command and returns the
 // screen, so tests can drive the app in-process.
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -45,6 +46,7 @@ namespace DorteRel.Device
             Directory.CreateDirectory(data);
             mainThread = Environment.CurrentManagedThreadId;
             previous = SynchronizationContext.Current;
+            HttpWatch.Start();
             SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
             Xamarin.Forms.Device.PlatformServices = this;
             Xamarin.Forms.Device.Info = new PhoneInfo();
@@ -68,7 +70,7 @@ namespace DorteRel.Device
         /// </summary>
         void Settle(double seconds = 0)
         {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
+            var clock = Stopwatch.StartNew();
             TimeSpan quiet = TimeSpan.FromMilliseconds(400), longest = TimeSpan.FromSeconds(seconds > 0 ? seconds : 15);
             while (clock.Elapsed < longest)
             {
@@ -76,7 +78,8 @@ namespace DorteRel.Device
                 TimeSpan wait = seconds > 0 ? longest - clock.Elapsed : quiet;
                 if (!posted.Wait(wait < TimeSpan.Zero ? TimeSpan.Zero : wait))
                 {
-                    if (seconds <= 0) break;
+                    // Quiet means nothing to run and no request under way.
+                    if (seconds <= 0 && HttpWatch.Requests == 0) break;
                     continue;
                 }
                 if (queue.TryDequeue(out Action action))
@@ -228,6 +231,33 @@ namespace DorteRel.Device
             {
                 timers.Remove(timer);
             }
+        }
+
+        /// <summary>
+        /// Counts the HTTP requests under way, from .NET's own HTTP diagnostics events.
+        /// </summary>
+        sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            static int requests;
+            static IDisposable watching;
+
+            public static int Requests => Volatile.Read(ref requests);
+
+            public static void Start() => watching ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref requests);
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
         }
 
         sealed class MainThreadContext : SynchronizationContext

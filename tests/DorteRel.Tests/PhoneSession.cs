@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
 using DorteRel.Device;
 using DorteRel.Models;
 using DorteRel.Server;
@@ -22,8 +25,8 @@ namespace DorteRel.Tests
         public const string User = "demo@dorterel.example";
         public const string Password = "demo1234";
 
-        public WebApplication Server { get; }
-        public string Url { get; }
+        public WebApplication Server { get; private set; }
+        public string Url { get; private set; }
         public string Data { get; } = Path.Combine(Path.GetTempPath(), "dorterel-test-" + Guid.NewGuid().ToString("N"));
         public StringWriter Output { get; private set; }
         public Phone Phone { get; private set; }
@@ -31,10 +34,29 @@ namespace DorteRel.Tests
 
         public PhoneSession()
         {
-            Server = ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
-            Server.StartAsync().Wait();
-            Url = Server.Urls.First();
+            UseServer(null);
             Start();
+        }
+
+        /// <summary>
+        /// Runs a new server, from the given seed file or the standard one; the phone reaches it
+        /// from its next start.
+        /// </summary>
+        public void UseServer(string seed)
+        {
+            // Off the phone's main thread, whose loop is not running here.
+            if (Server != null)
+            {
+                Task.Run(() => Server.StopAsync()).Wait();
+            }
+            var args = new List<string> { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" };
+            if (seed != null)
+            {
+                args.AddRange(new[] { "--seed", seed });
+            }
+            Server = ServerHost.Build(args.ToArray());
+            Task.Run(() => Server.StartAsync()).Wait();
+            Url = Server.Urls.First();
         }
 
         /// <summary>
@@ -79,6 +101,21 @@ namespace DorteRel.Tests
         {
             return Do("tap Cancel", "tap Go To Login >", "tap chk_login", "type txt_username " + User, "type txt_password " + Password, "tap Login");
         }
+
+        /// <summary>
+        /// A tracker's own report of a fix, as the tracker sends it to the platform.
+        /// </summary>
+        public void Report(string imei, double lat, double lng, double speed, int battery = 80)
+        {
+            using var client = new HttpClient();
+            var body = new { imei, lat, lng, speed, angle = 90, param = "{\"batp\":\"" + battery + "\"}" };
+            client.PostAsJsonAsync(Url + "/api/v2/report", body).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>
+        /// Runs an app call off the main thread and waits for it.
+        /// </summary>
+        public static T Call<T>(Func<Task<T>> call) => Task.Run(call).Result;
 
         public void Dispose()
         {

@@ -21,11 +21,11 @@ namespace DorteRel.Views
             InitializeComponent();
             if (Device.RuntimePlatform == Device.iOS)
             {
-                StrokeWidth = Constants.ANDROID_STROKE_WIDTH;
+                StrokeWidth = Constants.IOS_STROKE_WIDTH;
             }
             else if (Device.RuntimePlatform == Device.Android)
             {
-                StrokeWidth = Constants.IOS_STROKE_WIDTH;
+                StrokeWidth = Constants.ANDROID_STROKE_WIDTH;
             }
             FitMap();
             DrawRoute();

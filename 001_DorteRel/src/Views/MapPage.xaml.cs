@@ -79,7 +79,8 @@ namespace DorteRel.Views
 
         private void FitMap()
         {
-            var positions = Helper.myObjects.Select(s => new Position(s.Data.lat, s.Data.lng));
+            // A tracker that has never reported has no fix to fit.
+            var positions = Helper.myObjects.Where(s => s.Data != null).Select(s => new Position(s.Data.lat, s.Data.lng));
 
             List<double> xs = new List<double>();
             List<double> ys = new List<double>();
