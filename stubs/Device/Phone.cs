@@ -79,7 +79,7 @@ namespace DorteRel.Device
                 if (!posted.Wait(wait < TimeSpan.Zero ? TimeSpan.Zero : wait))
                 {
                     // Quiet means nothing to run and no request under way.
-                    if (seconds <= 0 && HttpWatch.Requests == 0) break;
+                    if (seconds <= 0 && HttpWatch.Requests == 0 && HttpWatch.Since > quiet && !Realise()) break;
                     continue;
                 }
                 if (queue.TryDequeue(out Action action))
@@ -98,10 +98,12 @@ namespace DorteRel.Device
 
         /// <summary>
         /// What a renderer does as pages come and go: the pages on screen are created, sent
-        /// Appearing, and those gone sent Disappearing; a new web view source is loaded.
+        /// Appearing, and those gone sent Disappearing; a new web view source is loaded. Says
+        /// whether anything changed.
         /// </summary>
-        void Realise()
+        bool Realise()
         {
+            bool changed = false;
             var now = new List<Page>();
             Page page = Application.Current?.MainPage;
             while (page != null)
@@ -124,11 +126,13 @@ namespace DorteRel.Device
             foreach (Page gone in visible.Where(p => !now.Contains(p)).Reverse())
             {
                 gone.SendDisappearing();
+                changed = true;
             }
             foreach (Page shown in now.Where(p => !visible.Contains(p)))
             {
                 shown.IsPlatformEnabled = true;
                 shown.SendAppearing();
+                changed = true;
             }
             visible = now;
             foreach (WebView web in visible.SelectMany(p => Descendants(p)).OfType<WebView>())
@@ -138,8 +142,10 @@ namespace DorteRel.Device
                     navigated.AddOrUpdate(web, web.Source);
                     string url = (web.Source as UrlWebViewSource)?.Url ?? "about:blank";
                     ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, WebNavigationResult.Success));
+                    changed = true;
                 }
             }
+            return changed;
         }
 
         static IEnumerable<Element> Descendants(Element element)
@@ -241,7 +247,14 @@ namespace DorteRel.Device
             static int requests;
             static IDisposable watching;
 
+            static readonly Stopwatch last = Stopwatch.StartNew();
+
             public static int Requests => Volatile.Read(ref requests);
+
+            /// <summary>
+            /// The time since a request last started or ended.
+            /// </summary>
+            public static TimeSpan Since => last.Elapsed;
 
             public static void Start() => watching ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
 
@@ -252,6 +265,7 @@ namespace DorteRel.Device
 
             public void OnNext(KeyValuePair<string, object> e)
             {
+                last.Restart();
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref requests);
             }

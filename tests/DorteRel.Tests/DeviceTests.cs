@@ -19,7 +19,8 @@ namespace DorteRel.Tests
             Assert.Contains("== FirstPage", session.Screen);
             Assert.Contains("Go To Login >", session.Screen);
 
-            string screen = session.Do("tap Cancel", "tap Go To Login >");
+            session.CloseBroadcast();
+            string screen = session.Do("tap Go To Login >");
 
             Assert.Contains("== LoginPage", screen);
             Assert.Contains("(Login) disabled", screen);
@@ -29,7 +30,8 @@ namespace DorteRel.Tests
         public void Tutorial_LastImageOfTheFirstRunOpensLogin_HelpStays()
         {
             using var session = new PhoneSession();
-            string screen = session.Do("tap Cancel", "tap View Tutorial >");
+            session.CloseBroadcast();
+            string screen = session.Do("tap View Tutorial >");
             Assert.Contains("carousel_tutorial: 0 of 14", screen);
             Assert.Contains("/Content/img/app_tutorials/app-1.jpg>", screen);
 
@@ -46,7 +48,8 @@ namespace DorteRel.Tests
         public void SignIn_StoresTheUserRegistersThePushTagAndOpensTheShell()
         {
             using var session = new PhoneSession();
-            session.Do("tap Cancel", "tap Go To Login >", "tap Login");
+            session.CloseBroadcast();
+            session.Do("tap Go To Login >", "tap Login");
             Assert.Contains("(Login) disabled", session.Screen);
 
             session.Do("tap chk_login", "tap Login");
@@ -66,7 +69,8 @@ namespace DorteRel.Tests
         public void Register_ListsZonesChecksTheFieldsAndRefusesAKnownAddress()
         {
             using var session = new PhoneSession();
-            string screen = session.Do("tap Cancel", "tap Go To Login >", "tap REGISTER");
+            session.CloseBroadcast();
+            string screen = session.Do("tap Go To Login >", "tap REGISTER");
             Assert.Contains("(Sign up) disabled", screen);
             Assert.Matches(@"pick_timezone: - \{\d+ items\}", screen);
 
@@ -89,7 +93,8 @@ namespace DorteRel.Tests
         public void ForgotPassword_ChecksTheAddressAndShowsTheServersAnswer()
         {
             using var session = new PhoneSession();
-            session.Do("tap Cancel", "tap Go To Login >", "tap Forgot?", "tap Done");
+            session.CloseBroadcast();
+            session.Do("tap Go To Login >", "tap Forgot?", "tap Done");
             Assert.Contains("TOAST Invalid email address.", session.Output.ToString());
 
             string screen = session.Do("type txt_email nobody@example.com", "tap Done", "tap Yes");
@@ -103,7 +108,8 @@ namespace DorteRel.Tests
         public void Terms_ShowTheAgreementAndTheOverlayGoesOnceLoaded()
         {
             using var session = new PhoneSession();
-            string screen = session.Do("tap Cancel", "tap Go To Login >", "tap Terms and Conditions");
+            session.CloseBroadcast();
+            string screen = session.Do("tap Go To Login >", "tap Terms and Conditions");
             Assert.Contains("== AGREEMENT", screen);
             Assert.Contains("web: https://www.vendor.example/pages/privacy-policy", screen);
             Assert.DoesNotContain("(busy)", screen);
@@ -113,7 +119,8 @@ namespace DorteRel.Tests
         public void LaterStarts_OpenTheShellForAStoredUser_AndWaitForTheNetwork()
         {
             using var session = new PhoneSession();
-            session.Do("tap Cancel", "tap Go To Login >");
+            session.CloseBroadcast();
+            session.Do("tap Go To Login >");
             Assert.Contains("== LoginPage", session.Restart());
 
             session.Do("tap chk_login", "type txt_username " + PhoneSession.User, "type txt_password " + PhoneSession.Password, "tap Login");
@@ -129,7 +136,7 @@ namespace DorteRel.Tests
         public void Broadcast_ShowsOncePerBroadcast()
         {
             using var session = new PhoneSession();
-            Assert.Contains("-- dialog\nweb: <p>Maintenance on Sunday", session.Screen);
+            Assert.Contains("-- dialog\nweb: <p>Maintenance on Sunday", session.Until("-- dialog"));
             Assert.DoesNotContain("-- dialog", session.Do("tap Cancel"));
             Assert.DoesNotContain("-- dialog", session.Restart());
 
@@ -139,7 +146,8 @@ namespace DorteRel.Tests
             platform["Broadcasts"].AsArray().Add(new JsonObject { ["Id"] = 3, ["msg"] = "<p>New maps</p>", ["created_at"] = "2026-12-12T09:00:00Z" });
             File.WriteAllText(seed, platform.ToJsonString());
             session.UseServer(seed);
-            Assert.Contains("-- dialog\nweb: <p>New maps</p>", session.Restart());
+            session.Restart();
+            Assert.Contains("-- dialog\nweb: <p>New maps</p>", session.Until("-- dialog"));
         }
 
         [Fact]

@@ -32,6 +32,12 @@ namespace DorteRel.Tests
         public Phone Phone { get; private set; }
         public string Screen { get; private set; }
 
+        static PhoneSession()
+        {
+            // The app, its server and earlier sessions' leftovers share this process's pool.
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
+        }
+
         public PhoneSession()
         {
             UseServer(null);
@@ -72,7 +78,8 @@ namespace DorteRel.Tests
             App.IsRealtime = true;
             Output = new StringWriter();
             Phone = new Phone(Url, Data, Output);
-            return Screen = Phone.Start();
+            Screen = Phone.Start();
+            return Screen;
         }
 
         /// <summary>
@@ -95,11 +102,33 @@ namespace DorteRel.Tests
         }
 
         /// <summary>
+        /// Lets time pass until the screen shows the text, for at most the given seconds.
+        /// </summary>
+        public string Until(string text, double seconds = 10)
+        {
+            for (double waited = 0; !Screen.Contains(text) && waited < seconds; waited += 0.5)
+            {
+                Do("wait 0.5");
+            }
+            return Screen;
+        }
+
+        /// <summary>
+        /// Closes the newest broadcast's dialog, which the app shows once it has loaded it.
+        /// </summary>
+        public string CloseBroadcast()
+        {
+            Until("-- dialog");
+            return Do("tap Cancel");
+        }
+
+        /// <summary>
         /// First launch past the broadcast, then the seeded user signs in.
         /// </summary>
         public string SignIn()
         {
-            return Do("tap Cancel", "tap Go To Login >", "tap chk_login", "type txt_username " + User, "type txt_password " + Password, "tap Login");
+            CloseBroadcast();
+            return Do("tap Go To Login >", "tap chk_login", "type txt_username " + User, "type txt_password " + Password, "tap Login");
         }
 
         /// <summary>
