@@ -34,7 +34,7 @@ namespace DorteRel.Tests
 
         static PhoneSession()
         {
-            // The app, its server and earlier sessions' leftovers share this process's pool.
+            // The app, its server and what earlier tests left running share this process's pool.
             System.Threading.ThreadPool.SetMinThreads(32, 32);
         }
 
