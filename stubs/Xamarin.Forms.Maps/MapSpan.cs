@@ -25,11 +25,8 @@ namespace Xamarin.Forms.Maps
 
         public double Meters { get; }
         public double Kilometers => Meters / 1000.0;
-        public double Miles => Meters / 1609.344;
 
-        public static Distance FromMeters(double meters) => new Distance(meters);
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000.0);
-        public static Distance FromMiles(double miles) => new Distance(miles * 1609.344);
     }
 
     public class MapSpan
