@@ -10,8 +10,8 @@ namespace DorteRel.Views
     {
         public BroadCast()
         {
-            // Needed before use, since it builds the web view that binds Source to the Source
-            // property.
+            // Needed before use, since it builds the web view that binds its Source to the view
+            // model's Source.
             InitializeComponent();
         }
 
