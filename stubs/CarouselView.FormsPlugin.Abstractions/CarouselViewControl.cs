@@ -8,7 +8,7 @@ using Xamarin.Forms;
 
 namespace CarouselView.FormsPlugin.Abstractions
 {
-    public enum CarouselViewOrientation { Horizontal, Vertical }
+    public enum CarouselViewOrientation { Horizontal }
 
     public enum IndicatorsShape { Circle, Square }
 

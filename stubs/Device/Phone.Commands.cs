@@ -78,6 +78,10 @@ namespace DorteRel.Device
                     return all[n - 1];
                 }
             }
+            if (covered.Any(t => Named(t, key) || (space > 0 && Named(t, key.Substring(0, space)))))
+            {
+                throw new ArgumentException("covered by the page's busy overlay: " + key);
+            }
             throw new ArgumentException("nothing to match on the screen: " + key);
         }
 

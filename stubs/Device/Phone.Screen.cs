@@ -23,6 +23,7 @@ namespace DorteRel.Device
         }
 
         List<Target> targets = new();
+        List<Target> covered = new();
         Dictionary<object, string> names = new(ReferenceEqualityComparer.Instance);
 
         static readonly Dictionary<Color, string> ColorNames = typeof(Color).GetFields(BindingFlags.Public | BindingFlags.Static)
@@ -34,6 +35,7 @@ namespace DorteRel.Device
         public string Show()
         {
             targets = new List<Target>();
+            covered = new List<Target>();
             names = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
             var lines = new List<string>();
             var pages = visible.Where(p => !(p is NavigationPage)).ToList();
@@ -83,6 +85,7 @@ namespace DorteRel.Device
                 {
                     // A dialog covers the page: only the dialog takes taps.
                     targets.Clear();
+                    covered.Clear();
                 }
                 lines.Add("-- dialog");
                 Draw(((ContentPage)modal).Content, lines);
@@ -91,6 +94,7 @@ namespace DorteRel.Device
             foreach (AlertArguments alert in alerts)
             {
                 targets.Clear();
+                covered.Clear();
                 lines.Add($"-- ALERT {alert.Title}: {alert.Message}");
                 lines.Add(string.Join("  ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => $"({b})")));
                 if (alert.Accept != null)
@@ -239,8 +243,17 @@ namespace DorteRel.Device
             var children = ((IElementController)element).LogicalChildren.ToList();
             bool across = element is Grid || (element as StackLayout)?.Orientation == StackOrientation.Horizontal;
             var parts = new List<List<string>>();
+            int first = targets.Count;
             foreach (Element child in children)
             {
+                if (element is AbsoluteLayout && child is VisualElement over && over.IsVisible
+                    && AbsoluteLayout.GetLayoutFlags(over) == AbsoluteLayoutFlags.All && AbsoluteLayout.GetLayoutBounds(over) == new Rectangle(0, 0, 1, 1))
+                {
+                    // A view over the whole layout, such as a page's busy overlay, takes the
+                    // touches of the views before it.
+                    covered.AddRange(targets.Skip(first));
+                    targets.RemoveRange(first, targets.Count - first);
+                }
                 var childLines = new List<string>();
                 Draw(child, childLines);
                 parts.Add(childLines);

@@ -1,6 +1,7 @@
-// Stand-in for the tracking platform's REST server: the routes. The main server's calls come with
-// the API key header; calls to the user's own host need the bearer token that login gave, else
-// they answer 401. Errors answer 4xx with {"Message": "..."}.
+// Stand-in for the tracking platform's REST server: the routes, and the pictures that the app
+// loads from the server's Content folder. The main server's calls come with the API key header;
+// calls to the user's own host need the bearer token that login gave, else they answer 401.
+// Errors answer 4xx with {"Message": "..."}.
 using System.Text.Json;
 
 namespace DorteRel.Server
@@ -28,6 +29,8 @@ namespace DorteRel.Server
             api.MapGet("command/object/{imei}", (string imei) => platform.CommandInfo(imei));
             api.MapPost("command/object", (CommandRequest c) => platform.SubmitCommand(c.Imei, c.Command));
             api.MapPost("report", (Report r) => platform.Report(r));
+            // The app's pictures: the tutorial's and the tracker models'.
+            app.MapMethods("Content/img/{**path}", new[] { "GET", "HEAD" }, (string path) => Platform.Picture(path));
 
             // The user's own host.
             api.MapGet("settings/{userId:int}", (int userId, HttpRequest r) =>

@@ -9,7 +9,7 @@ namespace Xamarin.Forms.Maps
 {
     public enum MapType { Street, Satellite, Hybrid }
 
-    public enum PinType { Generic, Place, SavedPin, SearchResult }
+    public enum PinType { Generic, Place }
 
     public class Map : View
     {
@@ -66,8 +66,8 @@ namespace Xamarin.Forms.Maps
 
     public abstract class MapElement
     {
-        public Color StrokeColor { get; set; } = Color.Black;
-        public float StrokeWidth { get; set; } = 5;
+        public Color StrokeColor { get; set; }
+        public float StrokeWidth { get; set; }
     }
 
     public class Polyline : MapElement
@@ -77,7 +77,7 @@ namespace Xamarin.Forms.Maps
 
     public class Polygon : MapElement
     {
-        public Color FillColor { get; set; } = Color.Transparent;
+        public Color FillColor { get; set; }
         public IList<Position> Geopath { get; } = new List<Position>();
     }
 }

@@ -8,7 +8,7 @@ namespace Xamarin.Forms.Maps
     {
         public Position(double latitude, double longitude)
         {
-            Latitude = Math.Min(Math.Max(latitude, -90.0), 90.0);
+            Latitude = latitude;
             Longitude = longitude;
         }
 

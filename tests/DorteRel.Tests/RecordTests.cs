@@ -82,12 +82,16 @@ namespace DorteRel.Tests
 
             session.Do("menu SETTINGS", "tap 150%", "tap Mile", "menu ALL TRACKER MAP");
             Assert.Contains("TOAST The settings was successfully updated.", session.Output.ToString());
-            Assert.Contains("pin Van 1(35 mph)", session.Do("wait 2.5"));
 
             string now = DateTime.Now.ToString("yyyy-MM-dd");
             screen = session.Do("menu HISTORY RECORDS", $"pick dtp_to {now}", "pick tp_to 23:59", "tap Show", "tap List");
             Assert.Contains("Route length  16.47 mi", screen);
             Assert.Contains("Top speed  21.75 mph", screen);
+
+            // A new fix comes in the user's unit.
+            session.Report("358480081523995", 34.09, -118.12, 40);
+            session.Do("menu ALL TRACKER MAP");
+            Assert.Contains("pin Van 1(24.85 mph)", session.Until("pin Van 1(24.85 mph)"));
 
             screen = session.Restart();
             screen = session.Do("menu SETTINGS");

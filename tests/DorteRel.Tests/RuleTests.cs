@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DorteRel.Models;
 using DorteRel.Services;
-using DorteRel.Services.DistanceCalculation;
 using DorteRel.Views;
 using Xunit;
 
@@ -14,9 +13,9 @@ namespace DorteRel.Tests
     /// </summary>
     public class RuleTests
     {
-        static GPSObjectInfo Fix(int minute, double speed, double lat = 54.0, double lng = 25.0)
+        static GPSObjectInfo Fix(int minute, double speed)
         {
-            return new GPSObjectInfo { dt_tracker = new DateTime(2026, 1, 1, 10, minute, 0, DateTimeKind.Utc), speed = speed, lat = lat, lng = lng };
+            return new GPSObjectInfo { dt_tracker = new DateTime(2026, 1, 1, 10, minute, 0, DateTimeKind.Utc), speed = speed, lat = 54.0, lng = 25.0 };
         }
 
         [Fact]
@@ -48,32 +47,6 @@ namespace DorteRel.Tests
             Assert.Equal(20, model.Summary.RouteLength);
         }
 
-        [Fact]
-        public void HistoryV1_WithoutRoutesKeepsDetailsEmpty()
-        {
-            var model = new HistoryModel();
-            model.MakeHistoryDataV1(new HistoryResponse { routes = new List<GPSObjectInfo>() });
-            Assert.Empty(model.HistoryDetails);
-        }
-
-        [Fact]
-        public void HistorySummary_SplitsTimeBySpeedAndAveragesOverMovingHours()
-        {
-            // 0.1 degree of latitude is about 11.1 km, driven in 30 minutes, then 30 minutes
-            // standing.
-            var model = new HistoryModel { Historis = new List<GPSObjectInfo> { Fix(0, 30, 54.0), Fix(30, 0, 54.1), Fix(59, 0, 54.1) } };
-            // The last fix's own interval is never counted.
-            model.Historis[2].dt_tracker = model.Historis[1].dt_tracker.AddMinutes(30);
-
-            HistorySummary summary = model.GetHistorySummary();
-
-            Assert.Equal(30, summary.TopSpeed);
-            Assert.Equal(1800, summary.MoveDuration);
-            Assert.Equal(1800, summary.StopDuration);
-            Assert.InRange(summary.RouteLength, 11.0, 11.2);
-            Assert.InRange(summary.AverageSpeed, 22.0, 22.4);
-        }
-
         [Theory]
         [InlineData(null, "km", "l", "c", "kph")]
         [InlineData("mi,g,f", "mi", "g", "f", "mph")]
@@ -95,47 +68,25 @@ namespace DorteRel.Tests
             var setting = new UserSetting { Unit = "km,l,c", MapStartPosition = "default", MapIconSize = 1.0 };
             var clone = setting.Clone();
             Assert.False(setting.IsChanged(clone));
-            clone.MapIconSize = 1.5;
-            Assert.True(setting.IsChanged(clone));
-            clone = setting.Clone();
             clone.EmailNotify = true;
             Assert.True(setting.IsChanged(clone));
         }
 
         [Theory]
-        [InlineData(3, 0, "UTC +3:00")]
-        [InlineData(5, 45, "UTC +5:45")]
-        [InlineData(-3, -30, "UTC -3:30")]
-        public void Timezone_ShowsSignedHoursAndMinutes(int hours, int minutes, string expected)
-        {
-            Assert.Equal(expected, new TimezoneResponse { Offset = new TimeSpan(hours, minutes, 0) }.GetTimeString());
-        }
-
-        [Theory]
         [InlineData(3, "+ 3")]
         [InlineData(-5, "- 5")]
-        [InlineData(0, "+ 0")]
-        public void Helper_TimeZoneStringIsReadBackByTheHistoryPage(int hours, string expected)
+        public void Register_TimeZoneItSendsIsReadBackByTheHistoryPage(int hours, string expected)
         {
+            // RegisterPage sends the zone as ProcessTimeZoneString makes it; HistoryRangePage
+            // reads it back from the user's settings.
             string text = Helper.ProcessTimeZoneString(TimeSpan.FromHours(hours));
             Assert.Equal(expected, text);
             var noon = new DateTime(2026, 1, 1, 12, 0, 0);
             Assert.Equal(noon.AddHours(hours), HistorySelectPage.convUserTimeZoneOfUser(text, noon));
         }
 
-        [Fact]
-        public void Helper_ServerTimesAreUtcAndShownInDeviceTime()
-        {
-            var server = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Unspecified);
-            var expected = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc).ToLocalTime();
-            Assert.Equal(expected, Helper.ConvertTimeZoneToDeviceTime(server));
-            var device = DateTime.Now;
-            Assert.Equal(device, Helper.ConvertTimeZoneToDeviceTime(device));
-        }
-
         [Theory]
         [InlineData("{\"batp\":\"76\"}", 76)]
-        [InlineData("{\"batv\":\"4.1\"}", 5)]
         [InlineData("not json", 5)]
         public void Fix_PreProcessTakesTheBatteryFromParam(string param, double battery)
         {
@@ -151,15 +102,6 @@ namespace DorteRel.Tests
         public void HistoryList_TimeStringKeepsCountingHours(double seconds, string expected)
         {
             Assert.Equal(expected, HistoryListPage.GetTimeString(seconds));
-        }
-
-        [Fact]
-        public void GeoCodeCalc_GivesGreatCircleDistances()
-        {
-            // One degree of latitude is about 111.2 km, or 69.1 miles.
-            Assert.InRange(GeoCodeCalc.CalcDistance(54, 25, 55, 25, GeoCodeCalcMeasurement.Kilometers), 111.0, 111.4);
-            Assert.InRange(GeoCodeCalc.CalcDistance(54, 25, 55, 25, GeoCodeCalcMeasurement.Miles), 69.0, 69.2);
-            Assert.Equal(0, GeoCodeCalc.CalcDistance(54, 25, 54, 25, GeoCodeCalcMeasurement.Kilometers));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DorteRel.Services;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -25,10 +26,12 @@ namespace DorteRel.Tests
             session.Do("wait 2");
             Assert.Equal(34.09, Helper.myObjects.First(o => o.Imei == Van).Data.lat);
 
-            session.Do("sleep");
+            // The poll's last tick may still fetch once; after it nothing reaches the app.
+            session.Do("sleep", "wait 1.5");
             Assert.False(App.IsRealtime);
-            Assert.Empty(Helper.ObjectPositions);
             session.Report(Van, 34.095, -118.125, 20);
+            session.Do("wait 2");
+            Assert.Equal(34.09, Helper.myObjects.First(o => o.Imei == Van).Data.lat);
 
             session.Do("resume", "wait 2");
             Assert.True(App.IsRealtime);
@@ -121,6 +124,33 @@ namespace DorteRel.Tests
         }
 
         [Fact]
+        public void OneTrackersMap_FollowsItsFixesAndDrawsATrailAfterThree()
+        {
+            const string Car = "358480081524001";
+            using var session = new PhoneSession();
+            session.SignIn();
+            session.Do("menu TRACKER DETAILED MAP");
+            session.Until("* Car 2");
+            session.Do("tap Car 2");
+            string screen = session.Until("Status: Idle");
+            Assert.Contains("pin Car 2(0 kph) at 34.0695,-118.3112", screen);
+
+            session.Report(Car, 34.07, -118.3, 30, 60);
+            screen = session.Until("pin Car 2(30 kph)");
+            Assert.Contains("== ObjectMapPage\nCar 2\nStatus: Moving", screen);
+            Assert.Contains("pin Car 2(30 kph) at 34.07,-118.3", screen);
+            Assert.Contains("60%  bar 60% #FF00C000", screen);
+            DateTime updated = DateTime.Parse(Regex.Match(screen, "Last updated: (.+?)  ").Groups[1].Value);
+            Assert.InRange(updated, DateTime.Now.AddSeconds(-15), DateTime.Now);
+            Assert.DoesNotContain("line LawnGreen", screen);
+
+            session.Report(Car, 34.08, -118.29, 25, 15);
+            screen = session.Until("pin Car 2(25 kph)");
+            Assert.Contains("15%  bar 13% Red", screen);
+            Assert.Contains("line LawnGreen width 8: 34.0695,-118.3112 34.07,-118.3 34.08,-118.29", screen);
+        }
+
+        [Fact]
         public void TrackerDetails_ShowTheNewestFix()
         {
             using var session = new PhoneSession();
@@ -144,7 +174,11 @@ namespace DorteRel.Tests
             session.Do("tap Van 1", "tap Command_Clicked");
             string screen = session.Until("Currrent mode:\nNormal");
             Assert.Contains("Currrent mode:\nNormal", screen);
+
+            // The Shell shows the same page again when its menu entry is opened again.
+            screen = session.Do("menu EVENTS", "menu TRACKER DETAILED MAP");
             Assert.Contains("pick_command: Locate now {Locate now | Report interval | Cut engine}", screen);
+            Assert.DoesNotContain("(busy)", screen);
 
             screen = session.Do("pick pick_command Report interval");
             Assert.Contains("Report every (seconds)\npick_period: 10 {10 | 30 | 60}", screen);
@@ -166,8 +200,8 @@ namespace DorteRel.Tests
         [Fact]
         public void AddTracker_HighlightsTheModelChecksCreatesAndScans()
         {
-            string camera = Path.Combine(Path.GetTempPath(), "dorterel-barcode.png");
             using var session = new PhoneSession();
+            string camera = Path.Combine(session.Data, "barcode.png");
             try
             {
                 session.SignIn();
@@ -198,7 +232,6 @@ namespace DorteRel.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("DORTEREL_CAMERA", null);
-                File.Delete(camera);
             }
         }
 

@@ -9,18 +9,12 @@ namespace DorteRel.ViewModels
 {
     public class ItemsViewModel
     {
-        public bool IsBusy { get; set; }
-        public string Title { get; set; }
-
         public ObservableCollection<GPSObject> Items { get; }
-        public Command LoadItemsCommand { get; }
         public Command<GPSObject> ItemTapped { get; }
 
         public ItemsViewModel()
         {
-            Title = "Trackers";
             Items = new ObservableCollection<GPSObject>();
-            LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand());
             ItemTapped = new Command<GPSObject>(OnItemSelected);
         }
 
@@ -30,8 +24,6 @@ namespace DorteRel.ViewModels
         /// </summary>
         public async Task ExecuteLoadItemsCommand()
         {
-            IsBusy = true;
-
             try
             {
                 Items.Clear();
@@ -53,10 +45,6 @@ namespace DorteRel.ViewModels
             }
             catch (Exception)
             {
-            }
-            finally
-            {
-                IsBusy = false;
             }
         }
 

@@ -150,6 +150,11 @@ namespace DorteRel.Views
         private void pick_command_SelectedIndexChanged(object sender, EventArgs e)
         {
             var i = pick_command.SelectedIndex;
+            // A new ItemsSource clears the picker first, which leaves no command selected.
+            if (i < 0)
+            {
+                return;
+            }
             // The index is valid only while this list matches the one that filled pick_command in
             // InitialPage: same source, same Model filter, same order.
             var selectedCmd = Helper.myCommands.Where(s => s.Model.Trim() == myObject.Device).ToList()[i];

@@ -4,7 +4,6 @@ namespace DorteRel.Services.DistanceCalculation
 {
     public enum GeoCodeCalcMeasurement
     {
-        Miles = 0,
         Kilometers = 1
     }
 
@@ -13,7 +12,6 @@ namespace DorteRel.Services.DistanceCalculation
     /// </summary>
     public static class GeoCodeCalc
     {
-        public const double EarthRadiusInMiles = 3958.8;
         public const double EarthRadiusInKilometers = 6371.0;
 
         public static double ToRadian(double degrees)
@@ -23,12 +21,11 @@ namespace DorteRel.Services.DistanceCalculation
 
         public static double CalcDistance(double lat1, double lng1, double lat2, double lng2, GeoCodeCalcMeasurement m)
         {
-            double radius = m == GeoCodeCalcMeasurement.Kilometers ? EarthRadiusInKilometers : EarthRadiusInMiles;
             double dLat = ToRadian(lat2 - lat1);
             double dLng = ToRadian(lng2 - lng1);
             double a = Math.Pow(Math.Sin(dLat / 2), 2)
                 + Math.Cos(ToRadian(lat1)) * Math.Cos(ToRadian(lat2)) * Math.Pow(Math.Sin(dLng / 2), 2);
-            return radius * 2 * Math.Asin(Math.Min(1, Math.Sqrt(a)));
+            return EarthRadiusInKilometers * 2 * Math.Asin(Math.Min(1, Math.Sqrt(a)));
         }
     }
 }
