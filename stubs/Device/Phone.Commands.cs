@@ -86,7 +86,8 @@ namespace DorteRel.Device
         }
 
         /// <summary>
-        /// Splits "KEY WORDS VALUE" at the longest key that a target of the kind answers to.
+        /// Splits "KEY WORDS VALUE" at the longest key that a target of the kind answers to; a view
+        /// under the busy overlay is found, and Find refuses it as it refuses a tap.
         /// </summary>
         (Target, string) FindWithValue(string text, Func<Target, bool> kind)
         {
@@ -94,7 +95,7 @@ namespace DorteRel.Device
             for (int i = words.Length; i > 0; i--)
             {
                 string key = string.Join(" ", words.Take(i));
-                if (targets.Any(t => kind(t) && (string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, key, StringComparison.OrdinalIgnoreCase))))
+                if (targets.Concat(covered).Any(t => kind(t) && (string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, key, StringComparison.OrdinalIgnoreCase))))
                 {
                     return (Find(key, kind), string.Join(" ", words.Skip(i)));
                 }
