@@ -58,12 +58,17 @@ namespace DorteRel.Device
         }
 
         /// <summary>
+        /// Whether the target's text or name is the key.
+        /// </summary>
+        static bool Answers(Target t, string key) =>
+            string.Equals(t.Text?.Trim(), key, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, key, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
         /// The targets whose text or name is the key; a key ending in a number N picks the Nth.
         /// </summary>
         Target Find(string key, Func<Target, bool> kind)
         {
-            bool Named(Target t, string k) =>
-                kind(t) && (string.Equals(t.Text?.Trim(), k, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, k, StringComparison.OrdinalIgnoreCase));
+            bool Named(Target t, string k) => kind(t) && Answers(t, k);
             var all = targets.Where(t => Named(t, key)).ToList();
             if (all.Count > 0)
             {
@@ -95,7 +100,7 @@ namespace DorteRel.Device
             for (int i = words.Length; i > 0; i--)
             {
                 string key = string.Join(" ", words.Take(i));
-                if (targets.Concat(covered).Any(t => kind(t) && (string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, key, StringComparison.OrdinalIgnoreCase))))
+                if (targets.Concat(covered).Any(t => kind(t) && Answers(t, key)))
                 {
                     return (Find(key, kind), string.Join(" ", words.Skip(i)));
                 }
