@@ -20,6 +20,7 @@ namespace DorteRel
     public partial class App : Application
     {
         public static bool IsRealtime = true;
+        static int realtimeTimer;
         public App()
         {
             InitializeComponent();
@@ -56,6 +57,8 @@ namespace DorteRel
         public static void UpdateGPSRealtime()
         {
             WebService service = new WebService();
+            // Only the newest timer goes on; an older one stops at its next tick.
+            int timer = ++realtimeTimer;
             // Fires every second. Each tick starts a new background fetch without waiting for the
             // last one, so fetches can overlap on a slow network.
             Device.StartTimer(new TimeSpan(0, 0, 1), () => {
@@ -76,9 +79,9 @@ namespace DorteRel
                     catch { }
                 });
                 // Returning false stops the timer, so polling ends once IsRealtime is cleared
-                // (OnSleep) or the "User" property is gone. The fetch runs on a background task,
-                // so this check does not wait for it to finish.
-                return IsRealtime && Current.Properties.ContainsKey("User");
+                // (OnSleep), a newer timer has started or the "User" property is gone. The fetch
+                // runs on a background task, so this check does not wait for it to finish.
+                return IsRealtime && timer == realtimeTimer && Current.Properties.ContainsKey("User");
             });
         }
         protected override void OnStart()
@@ -168,8 +171,7 @@ namespace DorteRel
         protected override void OnResume()
         {
             IsRealtime = true;
-            // OnResume starts a new timer each time. The old one has already stopped because
-            // OnSleep set IsRealtime to false.
+            // OnResume starts a new timer each time; one still waiting for its tick stops there.
             UpdateGPSRealtime();
         }
 

@@ -17,7 +17,7 @@ namespace DorteRel
         public static int MAP_INTERVAL = 2000;
         public static int SERVER_TIMEOUT = 30000;
         public static Position DEFAULT_POSITION = new Position(34.0522, -118.2437);
-        public static string ListenConnectionString = "Endpoint=sb://your-namespace.servicebus.windows.net/;SharedAccessKeyName=DefaultFullSharedAccessSignature;SharedAccessKey=YOUR_SHARED_ACCESS_KEY";
+        public static string ListenConnectionString = "Endpoint=sb://your-namespace.servicebus.windows.net/;SharedAccessKeyName=DefaultListenSharedAccessSignature;SharedAccessKey=YOUR_SHARED_ACCESS_KEY";
         public static string NotificationHubName = "YOUR_NOTIFICATION_HUB_NAME";
         /// <summary>
         /// The leading space is kept so the text can be appended straight after another message.

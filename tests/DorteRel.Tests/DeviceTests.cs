@@ -36,7 +36,8 @@ namespace DorteRel.Tests
             Assert.Contains("/Content/img/app_tutorials/app-1.jpg>", screen);
 
             Assert.Contains("app-6.jpg", session.Do("swipe carousel_tutorial 5"));
-            Assert.Contains("== LoginPage", session.Do("swipe carousel_tutorial 13"));
+            session.Do("swipe carousel_tutorial 13");
+            Assert.Contains("== LoginPage", session.Until("== LoginPage"));
 
             session.Do("tap chk_login", "type txt_username " + PhoneSession.User, "type txt_password " + PhoneSession.Password, "tap Login");
             session.Do("menu HELP", "swipe carousel_tutorial 13");

@@ -25,8 +25,8 @@ namespace DorteRel.Tests
             var response = new HistoryResponse
             {
                 routes = routes,
-                stops = new List<HistoryStop> { new HistoryStop { dt_start = Fix(40, 0).dt_tracker.ToLocalTime(), dt_end = Fix(45, 0).dt_tracker.ToLocalTime(), duration = "5 min" } },
-                drives = new List<HistoryDrive> { new HistoryDrive { dt_start = Fix(10, 0).dt_tracker.ToLocalTime(), dt_end = Fix(40, 0).dt_tracker.ToLocalTime(), duration = "30 min" } },
+                stops = new List<HistoryStop> { new HistoryStop { dt_start = Fix(40, 0).dt_tracker, dt_end = Fix(45, 0).dt_tracker, duration = "5 min" } },
+                drives = new List<HistoryDrive> { new HistoryDrive { dt_start = Fix(10, 0).dt_tracker, dt_end = Fix(40, 0).dt_tracker, duration = "30 min" } },
                 top_speed = 50,
                 avg_speed = 40,
                 drives_duration_time = 1800,
@@ -35,16 +35,33 @@ namespace DorteRel.Tests
             };
             var model = new HistoryModel { Historis = routes };
 
-            model.MakeHistoryDataV1(response);
+            // On a phone eight hours west of the server's UTC.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            UseTimeZone("America/Los_Angeles");
+            try
+            {
+                model.MakeHistoryDataV1(response);
+            }
+            finally
+            {
+                UseTimeZone(zone);
+            }
             model.MakeSummaryV1(response);
 
             Assert.Equal(new[] { RouteType.Start, RouteType.Moving, RouteType.Parking, RouteType.End }, model.HistoryDetails.Select(s => s.Route));
             Assert.Equal("5 min", model.HistoryDetails[2].Duration);
+            Assert.Equal(new DateTime(2026, 1, 1, 2, 40, 0), model.HistoryDetails[2].From);
             Assert.Equal(50, model.Summary.TopSpeed);
             Assert.Equal(40, model.Summary.AverageSpeed);
             Assert.Equal(1800, model.Summary.MoveDuration);
             Assert.Equal(300, model.Summary.StopDuration);
             Assert.Equal(20, model.Summary.RouteLength);
+        }
+
+        static void UseTimeZone(string zone)
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
         }
 
         [Theory]

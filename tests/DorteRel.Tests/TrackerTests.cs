@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using DorteRel.Customs;
 using DorteRel.Services;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -22,6 +24,8 @@ namespace DorteRel.Tests
         {
             using var session = new PhoneSession();
             session.SignIn();
+            // One poll a second, however the app got there.
+            Assert.InRange(session.CountRequests("/api/v2/objects/", "wait 5"), 3, 7);
             session.Report(Van, 34.09, -118.12, 20);
             session.Do("wait 2");
             Assert.Equal(34.09, Helper.myObjects.First(o => o.Imei == Van).Data.lat);
@@ -36,6 +40,7 @@ namespace DorteRel.Tests
             session.Do("resume", "wait 2");
             Assert.True(App.IsRealtime);
             Assert.Equal(34.095, Helper.myObjects.First(o => o.Imei == Van).Data.lat);
+            Assert.InRange(session.CountRequests("/api/v2/objects/", "sleep", "resume", "wait 5"), 3, 8);
         }
 
         [Fact]
@@ -58,6 +63,18 @@ namespace DorteRel.Tests
 
             screen = session.Do("tap Hybird");
             Assert.Contains("map Hybrid:", screen);
+            // Each refresh takes back the pins it drew before.
+            var pins = ((Page)Shell.Current.CurrentPage).FindByName<CustomMap>("map").CustomPins;
+            int drawn = pins.Count;
+            session.Do("wait 4.5");
+            Assert.Equal(drawn, pins.Count);
+
+            // The van leaves the account while the map is open; the others stay on it.
+            Assert.True(PhoneSession.Call(() => new WebService().DeleteObject(Van)));
+            session.Report("358480081524001", 34.07, -118.3, 30);
+            screen = session.Do("wait 2.5");
+            Assert.Contains("pin Car 2(30 kph) at 34.07,-118.3", screen);
+            Assert.DoesNotContain("pin Van 1", screen);
         }
 
         [Fact]
@@ -148,6 +165,25 @@ namespace DorteRel.Tests
             screen = session.Until("pin Car 2(25 kph)");
             Assert.Contains("15%  bar 13% Red", screen);
             Assert.Contains("line LawnGreen width 8: 34.0695,-118.3112 34.07,-118.3 34.08,-118.29", screen);
+
+            // On a phone that writes decimal commas, zones still read and save with points.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                session.Do("tap GeoFence_Clicked", "map 34.0 -118.3", "map 34.0 -118.2", "map 34.1 -118.2", "type txt_zonename Yard");
+                screen = session.Do("tap Submit", "tap Yes");
+                Assert.Contains("polygon Red width 4: 34.1107,-118.1568 ", screen);
+                Assert.Contains("polygon Red width 4: 34,-118.3 34,-118.2 34.1,-118.2", screen);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            // The car leaves the account while its map is open.
+            Assert.True(PhoneSession.Call(() => new WebService().DeleteObject(Car)));
+            Assert.DoesNotContain("pin Car 2", session.Do("wait 2.5"));
         }
 
         [Fact]
@@ -182,7 +218,8 @@ namespace DorteRel.Tests
 
             screen = session.Do("pick pick_command Report interval");
             Assert.Contains("Report every (seconds)\npick_period: 10 {10 | 30 | 60}", screen);
-            screen = session.Do("pick pick_period 30", "tap Submit");
+            Assert.DoesNotContain("pick_period", session.Do("pick pick_command Locate now"));
+            screen = session.Do("pick pick_command Report interval", "pick pick_period 30", "tap Submit");
             Assert.Contains("TOAST The command was successfully sent.", session.Output.ToString());
             Assert.Contains("== ObjectMapPage", screen);
 

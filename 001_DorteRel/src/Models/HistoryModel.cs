@@ -47,8 +47,8 @@ namespace DorteRel.Models
 
             stoping = null;
 
-            // Each run closes when speed switches to or from zero; the final open run is never
-            // added to parkingList.
+            // Each run closes when speed switches to or from zero; the final run closes where the
+            // history ends.
             foreach (var item in Historis)
             {
                 if(item.speed == 0)
@@ -81,6 +81,7 @@ namespace DorteRel.Models
                     movingline.Add(item);
                 }
             }
+            parkingList.Add(movingline ?? stoping);
 
             List<HistoryData> details = new List<HistoryData>();
 
@@ -163,15 +164,14 @@ namespace DorteRel.Models
                 Data = new List<GPSObjectInfo>() { Historis[0] }
             });
 
-            // Stop and drive times are used as returned, without the device-time conversion
-            // applied to start and end.
+            // Stop and drive times get the same device-time conversion as start and end.
             foreach (HistoryStop stop in response.stops)
             {
                 details.Add(new HistoryData
                 {
                     Route = RouteType.Parking,
-                    From = stop.dt_start,
-                    To = stop.dt_end,
+                    From = Helper.ConvertTimeZoneToDeviceTime(stop.dt_start),
+                    To = Helper.ConvertTimeZoneToDeviceTime(stop.dt_end),
                     Duration = stop.duration,
                     Lat = stop.lat,
                     Lng = stop.lng,
@@ -183,8 +183,8 @@ namespace DorteRel.Models
                 details.Add(new HistoryData
                 {
                     Route = RouteType.Moving,
-                    From = drive.dt_start,
-                    To = drive.dt_end,
+                    From = Helper.ConvertTimeZoneToDeviceTime(drive.dt_start),
+                    To = Helper.ConvertTimeZoneToDeviceTime(drive.dt_end),
                     Duration = drive.duration,
                     Lat = 0,
                     Lng = 0,
@@ -243,9 +243,9 @@ namespace DorteRel.Models
 
                 summary.RouteLength += distance;
             }
-            // Seconds are converted to hours, so 30 km over 1800 s moving gives 60 per hour; zero
-            // move time divides by zero and yields infinity or NaN.
-            summary.AverageSpeed = summary.RouteLength / (summary.MoveDuration / 3600);
+            // Seconds are converted to hours, so 30 km over 1800 s moving gives 60 per hour; with
+            // no move time the average is 0.
+            summary.AverageSpeed = summary.MoveDuration > 0 ? summary.RouteLength / (summary.MoveDuration / 3600) : 0;
 
             return summary;
         }

@@ -683,9 +683,8 @@ namespace DorteRel.Services
                         }
                         else
                         {
-                            // For an existing entry only ImageContent is copied over; the newly
-                            // built Image goes on the discarded incoming item, not on existItem.
-                            img.Image = Helper.GetImageSource(img.ImageContent);
+                            // An existing entry takes the new content and the image built from it.
+                            existItem.Image = Helper.GetImageSource(img.ImageContent);
                             existItem.ImageContent = img.ImageContent;
                         }
                     }

@@ -23,6 +23,7 @@ namespace DorteRel.Views
         bool IsSetGeofence;
         bool IsMapDisplay;
         bool IsMapPositioned;
+        int refreshLoop;
         List<MapElement> removeElements = new List<MapElement>();
         List<MapElement> removeZones = new List<MapElement>();
         List<Pin> removePins = new List<Pin>();
@@ -52,8 +53,10 @@ namespace DorteRel.Views
             IsMapDisplay = true;
             // Reset so the start position is applied again each time the page appears.
             IsMapPositioned = false;
+            int loop = ++refreshLoop;
             // The refresh loop runs on the main thread because it changes map elements. Setting
-            // IsMapDisplay to false in OnDisappearing ends the loop after its current delay.
+            // IsMapDisplay to false in OnDisappearing ends the loop after its current delay, and
+            // so does a newer loop of a later appearance.
             _ = Task.Run(() =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
@@ -61,7 +64,7 @@ namespace DorteRel.Views
                     DrawGeoFences();
 
                     // The loop also stops once no user is stored in the application properties.
-                    while (IsMapDisplay && Application.Current.Properties["User"] != null)
+                    while (IsMapDisplay && loop == refreshLoop && Application.Current.Properties["User"] != null)
                     {
                         try
                         {
@@ -147,6 +150,7 @@ namespace DorteRel.Views
                         map.MoveToRegion(pos);
                     } catch
                     {
+                        map.MoveToRegion(MapSpan.FromCenterAndRadius(Constants.DEFAULT_POSITION, Distance.FromKilometers(1.0)));
                     }
                 } else
                 {
@@ -189,11 +193,13 @@ namespace DorteRel.Views
 
             ClearMapElements();
             // Vehicles are drawn from the stored position history, not directly from the polled
-            // list. A vehicle whose fix was never valid has no entry and is not drawn.
+            // list. A vehicle whose fix was never valid has no entry and is not drawn, nor is one
+            // that the polled list no longer holds.
             int i = 0;
             foreach (KeyValuePair<string, List<GPSObjectInfo>> objPos in Helper.ObjectPositions)
             {
                 var theObj = Helper.myObjects.FirstOrDefault(s => s.Imei == objPos.Key);
+                if (theObj == null) continue;
 
                 Color color = Color.Red;
                 string imageFile = "DorteRel.arrow_red.png";
@@ -244,8 +250,8 @@ namespace DorteRel.Views
                         Image = imgContent,
                         Position = new Position(gpsInfo.lat, gpsInfo.lng)
                     };
-                    // The custom pin list is created on first use. Pins are added to both lists,
-                    // but only Pins is cleared on refresh.
+                    // The custom pin list is created on first use. Pins are added to both lists
+                    // and removed from both on refresh.
                     if (map.CustomPins == null)
                     {
                         map.CustomPins = new List<CustomPin>();
@@ -269,8 +275,11 @@ namespace DorteRel.Views
 
             foreach (Pin pin in removePins)
             {
+                map.CustomPins.Remove((CustomPin)pin);
                 map.Pins.Remove(pin);
             }
+            removeElements.Clear();
+            removePins.Clear();
         }
 
         public async void DrawGeoFences(bool IsRefresh = true, string selected = "")

@@ -162,6 +162,8 @@ namespace DorteRel.Views
             lbl_commanddetail.Text = selectedCmd.Details;
 
             lbl_period.Text = selectedCmd.ChoosePeriodLabel;
+            // A command that takes no period hides the period picker of the one picked before.
+            stk_period.IsVisible = false;
             if (selectedCmd.NeedChoosePeriod.HasValue)
             {
                 if (selectedCmd.NeedChoosePeriod.Value)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -17,6 +18,7 @@ namespace DorteRel.Views
     public partial class ObjectMapPage : ContentPage
     {
         bool IsSetGeofence, IsMapDisplay;
+        int refreshLoop;
         private string myImei { get; set; }
         public string MyImei
         {
@@ -70,16 +72,18 @@ namespace DorteRel.Views
             this.map.MapElements.Clear();
             Helper.ObjectPositions.Clear();
             IsMapDisplay = true;
+            int loop = ++refreshLoop;
             Task.Run(() =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     DrawGeoFences();
                     // Runs on the UI thread, so each await yields between refreshes instead of
-                    // blocking. The loop stops once OnDisappearing clears IsMapDisplay or the
-                    // "User" property becomes null. Exceptions from a refresh are swallowed so a
-                    // single failed poll does not end polling.
-                    while (IsMapDisplay && Application.Current.Properties["User"] != null)
+                    // blocking. The loop stops once OnDisappearing clears IsMapDisplay, a later
+                    // appearance starts its own loop or the "User" property becomes null.
+                    // Exceptions from a refresh are swallowed so a single failed poll does not end
+                    // polling.
+                    while (IsMapDisplay && loop == refreshLoop && Application.Current.Properties["User"] != null)
                     {
                         try
                         {
@@ -104,10 +108,9 @@ namespace DorteRel.Views
             var userSetting = await Helper.GetSetting();
             var obj = Helper.myObjects.FirstOrDefault(s => s.Imei == myImei);
             // Skips the redraw when the tracker timestamp has not changed since the last drawn
-            // object. If the object is missing from Helper.myObjects while prevObject is set, obj
-            // is null here.
+            // object. The object may be missing from Helper.myObjects, so obj may be null here.
             if(prevObject != null 
-                && obj.Data?.dt_tracker == prevObject.Data?.dt_tracker)
+                && obj?.Data?.dt_tracker == prevObject.Data?.dt_tracker)
             {
                 return false;
             }
@@ -168,6 +171,8 @@ namespace DorteRel.Views
             foreach (var objPos in Helper.ObjectPositions)
             {
                 var myObj = Helper.myObjects.FirstOrDefault(s => s.Imei == objPos.Key);
+                // A tracker that the polled list no longer holds is not drawn.
+                if (myObj == null) continue;
                 Color color = Color.Red;
                 string imgUrl = "DorteRel.arrow_red.png";
                 // Status codes: "m" is green, "i" is blue, and anything else, "s" included, keeps
@@ -243,11 +248,11 @@ namespace DorteRel.Views
             }
             foreach(var pin in removePins)
             {
-                // removePins is never emptied, so stale pins are removed again on every pass.
-                // Removing an item that is not present from a list has no effect.
                 map.CustomPins.Remove((CustomPin)pin);
                 map.Pins.Remove(pin);
             }
+            removeElements.Clear();
+            removePins.Clear();
         }
         /// <summary>
         /// Removes the zone polygons drawn earlier and redraws them from the server. Only the zone
@@ -269,12 +274,13 @@ namespace DorteRel.Views
                 {
                     IList<Position> geofencePositions = new List<Position>();
                     // Vertices is a flat comma list of lat,lng pairs, e.g. "1.5,2.5,3.5,4.5" gives
-                    // two positions. Parsing uses the current culture.
+                    // two positions. Parsing uses the invariant culture, so a decimal point is
+                    // expected whatever the device's locale.
                     var strPolys = z.Vertices.Split(',');
                     for (int i = 0; i < strPolys.Length; i += 2)
                     {
-                        var lat = double.Parse(strPolys[i]);
-                        var lng = double.Parse(strPolys[i + 1]);
+                        var lat = double.Parse(strPolys[i], CultureInfo.InvariantCulture);
+                        var lng = double.Parse(strPolys[i + 1], CultureInfo.InvariantCulture);
                         Position position = new Position(lat, lng);
                         geofencePositions.Add(position);
                     }
@@ -397,14 +403,14 @@ namespace DorteRel.Views
                 if (isOkay)
                 {
                     // Flattens the points into the same lat,lng,lat,lng order that DrawGeoFences
-                    // parses.
+                    // parses, with decimal points whatever the device's locale.
                     var strPosVertices = new List<double>();
                     foreach (var pos in geoFencePositions)
                     {
                         strPosVertices.Add(pos.Latitude);
                         strPosVertices.Add(pos.Longitude);
                     }
-                    string vertices = string.Join(",",strPosVertices);
+                    string vertices = string.Join(",",strPosVertices.Select(v => v.ToString(CultureInfo.InvariantCulture)));
                     ai.IsRunning = true;
                     aiLayout.IsVisible = true;
                     // The first radio option means "zone_in"; rad_z_2 selects "zone_out".

@@ -18,6 +18,7 @@ namespace DorteRel.Views
     {
         ItemsViewModel _viewModel;
         bool IsObjectDisplay = false;
+        int refreshLoop;
         public ObjectsPage()
         {
             InitializeComponent();
@@ -29,10 +30,12 @@ namespace DorteRel.Views
             base.OnAppearing();
             LoadAdvertisements();
             IsObjectDisplay = true;
+            int loop = ++refreshLoop;
             // Polls on a background thread every 3 seconds while the page is shown. OnDisappearing
-            // clears IsObjectDisplay, so the loop ends after its current delay.
+            // clears IsObjectDisplay, so the loop ends after its current delay; a later appearance
+            // ends it too, as that starts its own loop.
             Task.Run(async () => {
-                while (IsObjectDisplay && Application.Current.Properties["User"] != null)
+                while (IsObjectDisplay && loop == refreshLoop && Application.Current.Properties["User"] != null)
                 {
                     // The load is posted to the main thread because it changes Items, which the
                     // list is bound to. It is not awaited, so a load slower than 3 seconds can

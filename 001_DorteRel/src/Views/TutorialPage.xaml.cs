@@ -74,16 +74,16 @@ namespace DorteRel.Views
                 });
         }
 
-        private void carousel_tutorial_PositionSelected(object sender, PositionSelectedEventArgs e)
+        private async void carousel_tutorial_PositionSelected(object sender, PositionSelectedEventArgs e)
         {
             
              
             // 13 is the index of the fourteenth and last image; adding or removing images needs
             // this number changed too.
             if (e.NewValue == 13 && IsFirstRun) {
-                // Blocks the calling thread for half a second before the swap, so the last image
-                // stays in view briefly.
-                System.Threading.Thread.Sleep(500);
+                // Waits half a second before the swap, without blocking the thread, so the last
+                // image stays in view briefly.
+                await System.Threading.Tasks.Task.Delay(500);
                 Device.BeginInvokeOnMainThread(
                () =>
                {
