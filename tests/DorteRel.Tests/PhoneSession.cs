@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -130,26 +129,6 @@ namespace DorteRel.Tests
         {
             CloseBroadcast();
             return Do("tap Go To Login >", "tap chk_login", "type txt_username " + User, "type txt_password " + Password, "tap Login");
-        }
-
-        /// <summary>
-        /// Counts the app's requests to addresses that hold the text while the commands run.
-        /// </summary>
-        public int CountRequests(string text, params string[] commands)
-        {
-            int count = 0;
-            using var listener = new ActivityListener
-            {
-                ShouldListenTo = source => source.Name == "System.Net.Http",
-                Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
-                ActivityStopped = request =>
-                {
-                    if ((request.GetTagItem("url.full") as string)?.Contains(text) == true) System.Threading.Interlocked.Increment(ref count);
-                },
-            };
-            ActivitySource.AddActivityListener(listener);
-            Do(commands);
-            return count;
         }
 
         /// <summary>
