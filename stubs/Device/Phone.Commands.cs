@@ -143,10 +143,13 @@ namespace DorteRel.Device
         {
             var (target, value) = FindWithValue(text, t => t.Element is CarouselViewControl || t.Element is Xamarin.Forms.CarouselView);
             int position = int.Parse(value, CultureInfo.InvariantCulture);
+            // A swipe can't go past the first or the last item.
+            var items = (target.Element is Xamarin.Forms.CarouselView view ? view.ItemsSource : ((CarouselViewControl)target.Element).ItemsSource)?.Cast<object>().ToList();
+            if (items == null || position < 0 || position >= items.Count) throw new ArgumentException("no such item: " + value);
             if (target.Element is Xamarin.Forms.CarouselView carousel)
             {
                 carousel.Position = position;
-                carousel.CurrentItem = carousel.ItemsSource.Cast<object>().ElementAt(position);
+                carousel.CurrentItem = items[position];
             }
             else
             {
