@@ -94,7 +94,7 @@ namespace DorteRel.Tests
         [InlineData(-5, "- 5")]
         public void Register_TimeZoneItSendsIsReadBackByTheHistoryPage(int hours, string expected)
         {
-            // RegisterPage sends the zone as ProcessTimeZoneString makes it; HistoryRangePage
+            // RegisterPage sends the zone as ProcessTimeZoneString makes it; HistorySelectPage
             // reads it back from the user's settings.
             string text = Helper.ProcessTimeZoneString(TimeSpan.FromHours(hours));
             Assert.Equal(expected, text);
