@@ -233,8 +233,7 @@ namespace DorteRel.Models
         {
             try
             {
-                GPSParam pObject = JsonConvert.DeserializeObject<GPSParam>(param);
-                return pObject;
+                return JsonConvert.DeserializeObject<GPSParam>(param);
             }
             catch
             {

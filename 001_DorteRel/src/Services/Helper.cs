@@ -36,9 +36,9 @@ namespace DorteRel.Services
         public static Task<UserModel> CheckAppUser()
         {
             UserModel user = null;
-            if (Application.Current.Properties.TryGetValue("User", out object json) && json is string)
+            if (Application.Current.Properties.TryGetValue("User", out object json) && json is string text)
             {
-                user = JsonConvert.DeserializeObject<UserModel>((string)json);
+                user = JsonConvert.DeserializeObject<UserModel>(text);
             }
             return Task.FromResult(user);
         }
@@ -118,9 +118,9 @@ namespace DorteRel.Services
                 await new WebService().GetUserSetting();
             }
             UserSetting setting = null;
-            if (Application.Current.Properties.TryGetValue("Settings", out object json) && json is string)
+            if (Application.Current.Properties.TryGetValue("Settings", out object json) && json is string text)
             {
-                setting = JsonConvert.DeserializeObject<UserSetting>((string)json);
+                setting = JsonConvert.DeserializeObject<UserSetting>(text);
             }
             return setting ?? new UserSetting();
         }

@@ -271,8 +271,7 @@ namespace DorteRel.Services
                 var response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
                 {
-                    var response_timezones = JsonConvert.DeserializeObject<List<TimezoneResponse>>(response.Content);
-                    return response_timezones;
+                    return JsonConvert.DeserializeObject<List<TimezoneResponse>>(response.Content);
                 }
             }
             catch
@@ -334,9 +333,7 @@ namespace DorteRel.Services
                 var response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
                 {
-                    var items = JsonConvert.DeserializeObject<List<Event>>(response.Content);                    
-
-                    return items;
+                    return JsonConvert.DeserializeObject<List<Event>>(response.Content);
                 }
             }
             catch
@@ -371,9 +368,7 @@ namespace DorteRel.Services
                 var response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
                 {
-                    var history = JsonConvert.DeserializeObject<List<GPSObjectInfo>>(response.Content);                   
-
-                    return history;
+                    return JsonConvert.DeserializeObject<List<GPSObjectInfo>>(response.Content);
                 }
             }
             catch
@@ -407,9 +402,7 @@ namespace DorteRel.Services
                 var response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
                 {
-                    var history = JsonConvert.DeserializeObject<HistoryResponse>(response.Content);                    
-
-                    return history;
+                    return JsonConvert.DeserializeObject<HistoryResponse>(response.Content);
                 }
             }
             catch
@@ -499,9 +492,7 @@ namespace DorteRel.Services
                 var response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
                 {
-                    var items = JsonConvert.DeserializeObject<List<Zone>>(response.Content);                    
-
-                    return items;
+                    return JsonConvert.DeserializeObject<List<Zone>>(response.Content);
                 }
             }
             catch
@@ -556,9 +547,7 @@ namespace DorteRel.Services
                 var response = await client.ExecuteAsync(request);
                 if (response.IsSuccessful)
                 {
-                    var command = JsonConvert.DeserializeObject<ObjectCommandInfo>(response.Content);
-
-                    return command;
+                    return JsonConvert.DeserializeObject<ObjectCommandInfo>(response.Content);
                 }
             }
             catch

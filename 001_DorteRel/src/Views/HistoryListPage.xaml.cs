@@ -18,7 +18,6 @@ namespace DorteRel.Views
                 // A negative span (To before From) passes through unchecked and formats with
                 // negative parts.
                 double seconds = (his.To - his.From).TotalSeconds;
-                TimeSpan time = TimeSpan.FromSeconds(seconds);
                 HistoryListModel item = new HistoryListModel();
                 string IInfo = "";
                 // Start and End are instants, so only Parking and Moving rows show a duration.

@@ -37,8 +37,7 @@ namespace DorteRel.Views
 
             foreach (var s in Helper.myHistory.Historis)
             {
-                Position position = new Position(s.lat, s.lng);
-                route.Add(position);
+                route.Add(new Position(s.lat, s.lng));
             }
             Polyline poly = new Polyline
             {
@@ -95,14 +94,12 @@ namespace DorteRel.Views
                         // locale, so a comma-decimal locale cannot misread the values.
                         double lat = Double.Parse(vertex[i], CultureInfo.InvariantCulture);
                         double lng = Double.Parse(vertex[i + 1], CultureInfo.InvariantCulture);
-                        Position position = new Position(lat, lng);
-                        list.Add(position);
+                        list.Add(new Position(lat, lng));
                     }
-                    var col = Xamarin.Forms.Color.Red;
                     Polygon poly = new Polygon
                     {
                         StrokeWidth = StrokeWidth,
-                        StrokeColor = col,
+                        StrokeColor = Xamarin.Forms.Color.Red,
                         FillColor = Color.FromHex("#77FF0000")
 
                     };
@@ -158,7 +155,7 @@ namespace DorteRel.Views
                         // Exactly one column is highlighted at a time: the chosen box gets the
                         // Primary colour with white text, and the others get white with Primary
                         // text.
-                        box1.Color = (Xamarin.Forms.Color)Application.Current.Resources["Primary"]; ;
+                        box1.Color = (Xamarin.Forms.Color)Application.Current.Resources["Primary"];
                         box2.Color = Xamarin.Forms.Color.White;
                         box3.Color = Xamarin.Forms.Color.White;
                         lbl1.TextColor = Xamarin.Forms.Color.White;
@@ -167,7 +164,7 @@ namespace DorteRel.Views
                         break;
                     case "Satellite":
                         map.MapType = MapType.Satellite;
-                        box2.Color = (Xamarin.Forms.Color)Application.Current.Resources["Primary"]; ;
+                        box2.Color = (Xamarin.Forms.Color)Application.Current.Resources["Primary"];
                         box1.Color = Xamarin.Forms.Color.White;
                         box3.Color = Xamarin.Forms.Color.White;
                         lbl2.TextColor = Xamarin.Forms.Color.White;
@@ -176,7 +173,7 @@ namespace DorteRel.Views
                         break;
                     case "Hybird":
                         map.MapType = MapType.Hybrid;
-                        box3.Color = (Xamarin.Forms.Color)Application.Current.Resources["Primary"]; ;
+                        box3.Color = (Xamarin.Forms.Color)Application.Current.Resources["Primary"];
                         box1.Color = Xamarin.Forms.Color.White;
                         box2.Color = Xamarin.Forms.Color.White;
                         lbl3.TextColor = Xamarin.Forms.Color.White;

@@ -125,8 +125,7 @@ namespace DorteRel.Views
 
             // The visible region is stored as JSON so the "last" start position setting can
             // restore it on the next appearance.
-            MapSpan pos = map.VisibleRegion;
-            Application.Current.Properties["LastMapPosition"] = JsonConvert.SerializeObject(pos);
+            Application.Current.Properties["LastMapPosition"] = JsonConvert.SerializeObject(map.VisibleRegion);
 
             base.OnDisappearing();
         }
@@ -195,7 +194,6 @@ namespace DorteRel.Views
             // Vehicles are drawn from the stored position history, not directly from the polled
             // list. A vehicle whose fix was never valid has no entry and is not drawn, nor is one
             // that the polled list no longer holds.
-            int i = 0;
             foreach (KeyValuePair<string, List<GPSObjectInfo>> objPos in Helper.ObjectPositions)
             {
                 var theObj = Helper.myObjects.FirstOrDefault(s => s.Imei == objPos.Key);
@@ -238,11 +236,11 @@ namespace DorteRel.Views
                     // The pin sits at the newest stored fix and its label shows that fix's speed.
                     // The arrow angle comes from the current polled data.
                     GPSObjectInfo gpsInfo = objPos.Value.Last();
-                    string imgContent = Helper.GetImageWithString(imageStream, (int)theObj.Data.angle, theObj.Name + "(" + (gpsInfo.speed) + " " + (setting.GetSpeedUnit()) + ")");
+                    string imgContent = Helper.GetImageWithString(imageStream, (int)theObj.Data.angle, theObj.Name + "(" + gpsInfo.speed + " " + setting.GetSpeedUnit() + ")");
 
                     CustomPin customPin = new CustomPin
                     {
-                        Label = theObj.Name + "(" + (gpsInfo.speed) + " " + (setting.GetSpeedUnit()) + ")",
+                        Label = theObj.Name + "(" + gpsInfo.speed + " " + setting.GetSpeedUnit() + ")",
                         Name = theObj.Name,
                         Address = "",
                         Type = PinType.Place,
@@ -261,7 +259,6 @@ namespace DorteRel.Views
 
                     removePins.Add(customPin);
                 }
-                i++;
             }
             return true;
         }
@@ -309,9 +306,7 @@ namespace DorteRel.Views
                     {
                         double x = double.Parse(spV[i], CultureInfo.InvariantCulture);
                         double y = double.Parse(spV[i + 1], CultureInfo.InvariantCulture);
-                        Position zonePos = new Position(x, y);
-
-                        polygons.Add(zonePos);
+                        polygons.Add(new Position(x, y));
 
                         i += 2;
                     }
@@ -332,7 +327,7 @@ namespace DorteRel.Views
                         polyLine.Geopath.Add(pos);
                     }
 
-                    Position pointPosition = Helper.GetCenterPosition(polygons.ToList());
+                    Helper.GetCenterPosition(polygons.ToList());
 
                     removeZones.Add(polyLine);
                     map.MapElements.Add(polyLine);

@@ -63,8 +63,7 @@ namespace DorteRel.Views
                     lbl_lastcommandstatus.Text = objectCmd.LastCommandExcutedSatus;
                     // The memo uses "<br>" as its line separator; empty pieces are dropped, so
                     // "a<br><br>b" gives two history rows.
-                    var strArray = objectCmd.Memo.Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
-                    command_history.ItemsSource = strArray;
+                    command_history.ItemsSource = objectCmd.Memo.Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
                 }
 
                 // Commands match when the model, with its surrounding spaces trimmed, equals the
@@ -171,8 +170,7 @@ namespace DorteRel.Views
                     // Periods arrive as one "+"-joined string, e.g. "10+30+60" gives three
                     // choices; index 0 is preselected, so the empty-selection check in
                     // Submit_Clicked only fires if the picker is cleared.
-                    var timePeriods = selectedCmd.ChoosePeriod.Split('+').ToList();
-                    pick_period.ItemsSource = timePeriods;
+                    pick_period.ItemsSource = selectedCmd.ChoosePeriod.Split('+').ToList();
                     stk_period.IsVisible = true;
                     pick_period.SelectedIndex = 0;
                 }

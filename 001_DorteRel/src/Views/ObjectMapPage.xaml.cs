@@ -128,7 +128,7 @@ namespace DorteRel.Views
                     // margin. For example, 50% gives 15, so the margin becomes 15.
                     int batteryLength = (int)((obj.Data.battery * 30) / 100);
                     obj_barreryimg.Margin = new Thickness(0, 0, 30 - batteryLength, 0);
-                    obj_battery.Text = string.Format("{0}%", (int)(obj.Data.battery));
+                    obj_battery.Text = string.Format("{0}%", (int)obj.Data.battery);
                     if (obj.Data.battery < 20)
                     {
                         obj_barreryimg.Color = Color.Red;
@@ -167,7 +167,6 @@ namespace DorteRel.Views
             // Removes the previous pins and trail before redrawing, so each pass shows exactly one
             // pin per tracked device.
             ClearMapElements();
-            int iCount = 0;
             foreach (var objPos in Helper.ObjectPositions)
             {
                 var myObj = Helper.myObjects.FirstOrDefault(s => s.Imei == objPos.Key);
@@ -235,7 +234,6 @@ namespace DorteRel.Views
                     map.Pins.Add(pin);
                     removePins.Add(pin);
                 }
-                iCount++;
             }
             return true;
 
@@ -281,8 +279,7 @@ namespace DorteRel.Views
                     {
                         var lat = double.Parse(strPolys[i], CultureInfo.InvariantCulture);
                         var lng = double.Parse(strPolys[i + 1], CultureInfo.InvariantCulture);
-                        Position position = new Position(lat, lng);
-                        geofencePositions.Add(position);
+                        geofencePositions.Add(new Position(lat, lng));
                     }
                     Color color = Color.Red;
                     if(z.ZoneName == selected)

@@ -87,8 +87,7 @@ namespace DorteRel.Views
                 }
                 catch (Exception ex)
                 {
-                    var toast = DependencyService.Get<Toast>();
-                    toast.Show("No browser may be installed on your device.");
+                    DependencyService.Get<Toast>().Show("No browser may be installed on your device.");
                 }
             }
         }
@@ -115,14 +114,12 @@ namespace DorteRel.Views
                         if (item != null)
                         {
                             _viewModel.Items.Remove(item);
-                            var toast1 = DependencyService.Get<Toast>();
-                            toast1.Show("The "+ item.Name +"("+imei+")"+" was successfully deleted.");
+                            DependencyService.Get<Toast>().Show("The "+ item.Name +"("+imei+")"+" was successfully deleted.");
                         }
                     }
                     else
                     {
-                        var toast1 = DependencyService.Get<Toast>();
-                        toast1.Show("Invalid input parameters.");
+                        DependencyService.Get<Toast>().Show("Invalid input parameters.");
                     }
                     ai.IsRunning = false;
                     aiLayout.IsVisible = false;
