@@ -100,22 +100,22 @@ namespace DorteRel
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                Broadcast bc = await Helper.GetNewBroadCast();
-                if (bc != null)
+                Broadcast broadcast = await Helper.GetNewBroadCast();
+                if (broadcast != null)
                 {
-                    HtmlWebViewSource broadcaststr = new HtmlWebViewSource
+                    HtmlWebViewSource broadcastSource = new HtmlWebViewSource
                     {
-                        Html = bc.msg
+                        Html = broadcast.msg
                     };
 
                     var reusableDialog = Dialog.Instance.Create<BroadCast>(new
                     {
-                        Source = broadcaststr
+                        Source = broadcastSource
                     });
 
                     // The broadcast Id is saved before the dialog is awaited, so the broadcast
                     // counts as seen even if the dialog fails or the app closes.
-                    Current.Properties["LatestBroadcast"] = bc.Id;
+                    Current.Properties["LatestBroadcast"] = broadcast.Id;
                     await Current.SavePropertiesAsync();
                     await reusableDialog.ShowAsync();
 

@@ -42,10 +42,10 @@ namespace DorteRel.Models
             if (Historis == null || Historis.Count == 0) return;
 
             List<List<GPSObjectInfo>> parkingList = new List<List<GPSObjectInfo>>();
-            List<GPSObjectInfo> movingline = null;
-            List<GPSObjectInfo> stoping ;
+            List<GPSObjectInfo> movingLine = null;
+            List<GPSObjectInfo> stopping ;
 
-            stoping = null;
+            stopping = null;
 
             // Each run closes when speed switches to or from zero; the final run closes where the
             // history ends.
@@ -53,35 +53,35 @@ namespace DorteRel.Models
             {
                 if(item.speed == 0)
                 {
-                    if(stoping == null)
+                    if(stopping == null)
                     {
-                        if(movingline != null)
+                        if(movingLine != null)
                         {
-                            parkingList.Add(movingline);
-                            movingline = null;
+                            parkingList.Add(movingLine);
+                            movingLine = null;
                         }
 
-                        stoping = new List<GPSObjectInfo>();
+                        stopping = new List<GPSObjectInfo>();
                     }
-                    stoping.Add(item);
+                    stopping.Add(item);
                 }
                 else
                 {
-                    if(movingline == null)
+                    if(movingLine == null)
                     {
-                        if (stoping != null)
+                        if (stopping != null)
                         {
-                            parkingList.Add(stoping);
-                            stoping = null;
+                            parkingList.Add(stopping);
+                            stopping = null;
                         }
 
-                        movingline = new List<GPSObjectInfo>();
+                        movingLine = new List<GPSObjectInfo>();
                     }
 
-                    movingline.Add(item);
+                    movingLine.Add(item);
                 }
             }
-            parkingList.Add(movingline ?? stoping);
+            parkingList.Add(movingLine ?? stopping);
 
             List<HistoryData> details = new List<HistoryData>();
 

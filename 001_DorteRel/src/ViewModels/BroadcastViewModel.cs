@@ -32,8 +32,8 @@ namespace DorteRel.ViewModels
                 // Clearing first means a reload replaces the list instead of appending duplicates;
                 // if the request fails the list stays empty.
                 Items.Clear();
-                var _service = new WebService();
-                var items = await _service.GetBroadcasts();
+                var service = new WebService();
+                var items = await service.GetBroadcasts();
 
                 foreach (var i in items)
                 {

@@ -34,8 +34,8 @@ namespace DorteRel.ViewModels
                 // Cleared before the request, so a failed load leaves an empty list rather than
                 // stale events.
                 Items.Clear();
-                var _service = new WebService();
-                var items = await _service.GetEvents();
+                var service = new WebService();
+                var items = await service.GetEvents();
 
                 foreach (var item in items)
                 {

@@ -19,43 +19,43 @@ namespace DorteRel.Views
                 // negative parts.
                 double seconds = (his.To - his.From).TotalSeconds;
                 HistoryListModel item = new HistoryListModel();
-                string IInfo = "";
+                string information = "";
                 // Start and End are instants, so only Parking and Moving rows show a duration.
                 switch (his.Route)
                 {
                     case Models.RouteType.Start:
-                        IInfo = "";
+                        information = "";
                         item.TypeImage = "route_start.png";
                         break;
                     case Models.RouteType.Parking:
-                        IInfo = GetTimeString(seconds);
+                        information = GetTimeString(seconds);
                         item.TypeImage = "route_stop.png";
                         break;
                     case Models.RouteType.Moving:
-                        IInfo = GetTimeString(seconds);
+                        information = GetTimeString(seconds);
                         item.TypeImage = "route_drive.png";
                         break;
                     case Models.RouteType.End:
-                        IInfo = "";
+                        information = "";
                         item.TypeImage = "route_end.png";
                         break;
                     default:
                         break;
                 }
                 item.StartTime = his.From.ToString("yyyy-MM-dd HH:mm:ss");
-                item.Information = IInfo;
+                item.Information = information;
                 itemList.Add(item);
             }
             history_list.ItemsSource = itemList;
 
             // .Result blocks the UI thread until the settings task completes, because the
             // constructor cannot await.
-            var _Unit = Services.Helper.GetSetting().Result.GetDistanceUnit();
-            lbl_routelen.Text = GetDistanceString(_Unit, history.Summary.RouteLength);
+            var unit = Services.Helper.GetSetting().Result.GetDistanceUnit();
+            lbl_routelen.Text = GetDistanceString(unit, history.Summary.RouteLength);
             lbl_moveduration.Text = GetTimeString(history.Summary.MoveDuration);
             lbl_stopduration.Text = GetTimeString(history.Summary.StopDuration);
-            lbl_topspeed.Text = GetSpeedUnitString(_Unit, history.Summary.TopSpeed);
-            lbl_avgspeed.Text = GetSpeedUnitString(_Unit, history.Summary.AverageSpeed);
+            lbl_topspeed.Text = GetSpeedUnitString(unit, history.Summary.TopSpeed);
+            lbl_avgspeed.Text = GetSpeedUnitString(unit, history.Summary.AverageSpeed);
         }
         public string GetDistanceString(string unit, double distance)
         {

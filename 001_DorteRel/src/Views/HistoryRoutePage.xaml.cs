@@ -79,22 +79,22 @@ namespace DorteRel.Views
             WebService webService = new WebService();
             // This runs after the constructor returns, so the zones appear on the map once the
             // request completes, after the route is already drawn. A null result draws no zones.
-            List<Zone> lt=await webService.GetZones();
-            if (lt != null)
+            List<Zone> zones=await webService.GetZones();
+            if (zones != null)
             {
-                foreach (var s in lt)
+                foreach (var zone in zones)
                 {
-                    IList<Position> list = new List<Position>();
-                    var vertex = s.Vertices.Split(',');
+                    IList<Position> positions = new List<Position>();
+                    var vertices = zone.Vertices.Split(',');
                     // Vertices holds alternating latitude and longitude values, so a zone needs an
                     // even count; an odd count makes the i + 1 read run past the end of the array.
-                    for (int i = 0; i < vertex.Length; i = i + 2)
+                    for (int i = 0; i < vertices.Length; i = i + 2)
                     {
                         // InvariantCulture makes '.' the decimal separator whatever the device
                         // locale, so a comma-decimal locale cannot misread the values.
-                        double lat = Double.Parse(vertex[i], CultureInfo.InvariantCulture);
-                        double lng = Double.Parse(vertex[i + 1], CultureInfo.InvariantCulture);
-                        list.Add(new Position(lat, lng));
+                        double lat = Double.Parse(vertices[i], CultureInfo.InvariantCulture);
+                        double lng = Double.Parse(vertices[i + 1], CultureInfo.InvariantCulture);
+                        positions.Add(new Position(lat, lng));
                     }
                     Polygon poly = new Polygon
                     {
@@ -103,7 +103,7 @@ namespace DorteRel.Views
                         FillColor = Color.FromHex("#77FF0000")
 
                     };
-                    foreach (Position p in list) { poly.Geopath.Add(p); }
+                    foreach (Position p in positions) { poly.Geopath.Add(p); }
                     map.MapElements.Add(poly);
                 }
 
@@ -113,11 +113,11 @@ namespace DorteRel.Views
         private void FitMap()
         {
             //get min and max 
-            var s = Helper.myHistory.Historis.Select(h => new Position(h.lat, h.lng));
+            var positions = Helper.myHistory.Historis.Select(h => new Position(h.lat, h.lng));
 
             List<double> lats = new List<double>();
             List<double> lngs = new List<double>();
-            foreach (Position position in s)
+            foreach (Position position in positions)
             {
                 lats.Add(position.Latitude);
                 lngs.Add(position.Longitude);

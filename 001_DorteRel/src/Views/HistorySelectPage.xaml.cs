@@ -109,8 +109,8 @@ namespace DorteRel.Views
             ai.IsRunning = true;
             aiLayout.IsVisible = true;
 
-            WebService apiservice = new WebService();
-            HistoryResponse data = await apiservice.GetHistoryV1(obj.Imei, from, to);
+            WebService webService = new WebService();
+            HistoryResponse data = await webService.GetHistoryV1(obj.Imei, from, to);
             // A null response and an empty route list get the same message; the overlay is hidden
             // on both paths.
             if (data == null || data.routes.Count == 0)
@@ -120,19 +120,19 @@ namespace DorteRel.Views
             else
             {
 
-                var hisResp = new HistoryModel
+                var history = new HistoryModel
                 {
                     ObjectName = obj.Name,
                     From = from,
                     To = to,
                     Historis = data.routes,
                 };
-                hisResp.MakeHistoryDataV1(data);
-                hisResp.MakeSummaryV1(data);
+                history.MakeHistoryDataV1(data);
+                history.MakeSummaryV1(data);
 
                 // HistoryTabbedPage reads the result from Helper.myHistory, so it must be set
                 // before the push.
-                Helper.myHistory = hisResp;
+                Helper.myHistory = history;
                 await Shell.Current.Navigation.PushAsync(new HistoryTabbedPage());
             }
 
@@ -158,14 +158,14 @@ namespace DorteRel.Views
         {
             // Only the item the carousel currently shows is opened, not the tapped template's own
             // binding.
-            var Item = carousel_ad.SelectedItem as AdvertisementModel;
-            if (Item != null)
+            var ad = carousel_ad.SelectedItem as AdvertisementModel;
+            if (ad != null)
             {
                 try
                 {
                     // An item with a malformed WebsiteUrl throws in the Uri constructor and also
                     // lands in this catch.
-                    await Browser.OpenAsync(new Uri(Item.WebsiteUrl), BrowserLaunchMode.SystemPreferred);
+                    await Browser.OpenAsync(new Uri(ad.WebsiteUrl), BrowserLaunchMode.SystemPreferred);
                 }
                 catch (Exception)
                 {

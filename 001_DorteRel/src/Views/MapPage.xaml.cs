@@ -167,19 +167,19 @@ namespace DorteRel.Views
                 if (theObj.Data.lat == 0 || theObj.Data.lng == 0) continue;
                 if (Helper.ObjectPositions.ContainsKey(theObj.Imei))
                 {
-                    List<GPSObjectInfo> res = Helper.ObjectPositions[theObj.Imei];
+                    List<GPSObjectInfo> positions = Helper.ObjectPositions[theObj.Imei];
                     // A fix is appended only when its tracker timestamp differs from the last
                     // stored one. Repeated polls of an unchanged fix therefore do not grow the
                     // trail.
-                    double timeDiff = (res.Last().dt_tracker - theObj.Data.dt_tracker).TotalSeconds;
+                    double timeDiff = (positions.Last().dt_tracker - theObj.Data.dt_tracker).TotalSeconds;
                     if (timeDiff != 0)
                     {
-                        res.Add(theObj.Data);
+                        positions.Add(theObj.Data);
                         // Each vehicle keeps at most the 4 most recent distinct fixes. The oldest
                         // is dropped first, so the trail is a sliding window.
-                        if (res.Count > 4)
+                        if (positions.Count > 4)
                         {
-                            res.RemoveAt(0);
+                            positions.RemoveAt(0);
                         }
                     }
                 }
@@ -289,24 +289,24 @@ namespace DorteRel.Views
             }
 
             WebService webService = new WebService();
-            List<Zone> res = await webService.GetZones();
-            if (res != null)
+            List<Zone> zones = await webService.GetZones();
+            if (zones != null)
             {
-                CurrentZones = res;
-                foreach (var item in res)
+                CurrentZones = zones;
+                foreach (var zone in zones)
                 {
-                    IList<Position> polygons = new List<Position>();
+                    IList<Position> positions = new List<Position>();
 
                     // Vertices are a flat comma-separated list of alternating latitude and
                     // longitude values. For example, "54.1,25.3,54.2,25.4" yields two positions.
                     // Values are parsed with the invariant culture, so a decimal point is
                     // expected.
-                    string[] spV = item.Vertices.Split(',');
-                    for (int i = 0; i < spV.Length;)
+                    string[] vertices = zone.Vertices.Split(',');
+                    for (int i = 0; i < vertices.Length;)
                     {
-                        double x = double.Parse(spV[i], CultureInfo.InvariantCulture);
-                        double y = double.Parse(spV[i + 1], CultureInfo.InvariantCulture);
-                        polygons.Add(new Position(x, y));
+                        double lat = double.Parse(vertices[i], CultureInfo.InvariantCulture);
+                        double lng = double.Parse(vertices[i + 1], CultureInfo.InvariantCulture);
+                        positions.Add(new Position(lat, lng));
 
                         i += 2;
                     }
@@ -314,28 +314,28 @@ namespace DorteRel.Views
                     Color color = Color.Red;
                     // The zone picked in the picker is outlined in blue. All other zones are
                     // outlined in red.
-                    if (item.ZoneName == selected)
+                    if (zone.ZoneName == selected)
                     {
                         color = Color.DodgerBlue;
                     }
 
 
-                    Polygon polyLine = new Polygon { StrokeWidth = StrokeWidth, StrokeColor = color, FillColor = Color.FromHex("#77FF0000") };
+                    Polygon polygon = new Polygon { StrokeWidth = StrokeWidth, StrokeColor = color, FillColor = Color.FromHex("#77FF0000") };
 
-                    foreach (Position pos in polygons)
+                    foreach (Position pos in positions)
                     {
-                        polyLine.Geopath.Add(pos);
+                        polygon.Geopath.Add(pos);
                     }
 
-                    Helper.GetCenterPosition(polygons.ToList());
+                    Helper.GetCenterPosition(positions.ToList());
 
-                    removeZones.Add(polyLine);
-                    map.MapElements.Add(polyLine);
+                    removeZones.Add(polygon);
+                    map.MapElements.Add(polygon);
                 }
 
                 if (IsRefresh)
                 {
-                    pic_zone.ItemsSource = res.Select(s => s.ZoneName).ToList();
+                    pic_zone.ItemsSource = zones.Select(s => s.ZoneName).ToList();
                 }
             }
         }
@@ -461,8 +461,8 @@ namespace DorteRel.Views
                 }
 
                 WebService service = new WebService();
-                bool res = await service.CreateZone(txt_zonename.Text, zoneType, string.Join(",", points.Select(v => v.ToString(CultureInfo.InvariantCulture))));
-                if (res)
+                bool isSuccess = await service.CreateZone(txt_zonename.Text, zoneType, string.Join(",", points.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                if (isSuccess)
                 {
                     txt_zonename.Text = "";
                     DrawGeoFences();
@@ -509,11 +509,11 @@ namespace DorteRel.Views
 
         void MapType_Changed(object sender, EventArgs e)
         {
-            Label t = sender as Label;
-            var parent = t.Parent;
-            if (t != null)
+            Label label = sender as Label;
+            var parent = label.Parent;
+            if (label != null)
             {
-                switch (t.Text)
+                switch (label.Text)
                 {
                     // The case strings must match the Text of the labels in the XAML exactly,
                     // including "Hybird". A label whose text matches no case changes nothing.
@@ -563,8 +563,8 @@ namespace DorteRel.Views
             {
                 // The picker index maps directly into CurrentZones. This works because both were
                 // filled from the same response in the same order.
-                Zone sel = CurrentZones[pic_zone.SelectedIndex];
-                DrawGeoFences(false, sel.ZoneName);
+                Zone selectedZone = CurrentZones[pic_zone.SelectedIndex];
+                DrawGeoFences(false, selectedZone.ZoneName);
             }
         }
         private async void RemoveZone_Tapped(object sender, EventArgs e)
@@ -576,8 +576,8 @@ namespace DorteRel.Views
                 if (result) 
                 {
                     WebService service = new WebService();
-                    bool res = await service.DeleteZone(selectedZone.ZoneId);
-                    if(res)
+                    bool isSuccess = await service.DeleteZone(selectedZone.ZoneId);
+                    if(isSuccess)
                     {
                         DependencyService.Get<Toast>().Show("The zone " + selectedZone.ZoneName + " was successfully removed.");
                         // The zones and the picker are reloaded so that the deleted zone

@@ -128,8 +128,8 @@ namespace DorteRel.Views
 
 
             WebService service = new WebService();
-            var rv = await service.SubmitCommand(myObject.Imei, myObject.Device, currentCmd);
-            if (rv)
+            var isSent = await service.SubmitCommand(myObject.Imei, myObject.Device, currentCmd);
+            if (isSent)
             {
                 DependencyService.Get<Toast>().Show("The command was successfully sent.");
             }

@@ -264,46 +264,46 @@ namespace DorteRel.Views
                 map.MapElements.Remove(m);
             }
             var ws = new WebService();
-            var zone = await ws.GetZones();
-            if (zone != null)
+            var zones = await ws.GetZones();
+            if (zones != null)
             {
-                CurrentZones = zone;
-                foreach(var z in zone)
+                CurrentZones = zones;
+                foreach(var zone in zones)
                 {
                     IList<Position> geofencePositions = new List<Position>();
                     // Vertices is a flat comma list of lat,lng pairs, e.g. "1.5,2.5,3.5,4.5" gives
                     // two positions. Parsing uses the invariant culture, so a decimal point is
                     // expected whatever the device's locale.
-                    var strPolys = z.Vertices.Split(',');
-                    for (int i = 0; i < strPolys.Length; i += 2)
+                    var vertices = zone.Vertices.Split(',');
+                    for (int i = 0; i < vertices.Length; i += 2)
                     {
-                        var lat = double.Parse(strPolys[i], CultureInfo.InvariantCulture);
-                        var lng = double.Parse(strPolys[i + 1], CultureInfo.InvariantCulture);
+                        var lat = double.Parse(vertices[i], CultureInfo.InvariantCulture);
+                        var lng = double.Parse(vertices[i + 1], CultureInfo.InvariantCulture);
                         geofencePositions.Add(new Position(lat, lng));
                     }
                     Color color = Color.Red;
-                    if(z.ZoneName == selected)
+                    if(zone.ZoneName == selected)
                     {
                         color= Color.DodgerBlue;
                     }
-                    var polygons = new Polygon
+                    var polygon = new Polygon
                     {
                         StrokeColor = color,
                         StrokeWidth = 4f,
                         FillColor = Color.FromHex("#77FF0000")
                     };
 
-                    foreach (var gminfo in geofencePositions)
+                    foreach (var position in geofencePositions)
                     {
-                        polygons.Geopath.Add(gminfo);
+                        polygon.Geopath.Add(position);
                     }
                     Helper.GetCenterPosition(geofencePositions.ToList());
-                    removeZones.Add(polygons);
-                    map.MapElements.Add(polygons);
+                    removeZones.Add(polygon);
+                    map.MapElements.Add(polygon);
                 }
                 if (IsRefresh)
                 {
-                    pic_zone.ItemsSource = zone.Select(s => s.ZoneName).ToList();
+                    pic_zone.ItemsSource = zones.Select(s => s.ZoneName).ToList();
                 }
             }
         }
@@ -466,13 +466,13 @@ namespace DorteRel.Views
         }
         private void MapType_Changed(object sender, EventArgs e)
         {
-            var btn = sender as Label;
-            // btn is dereferenced here before the null check below, so a sender that is not a
+            var label = sender as Label;
+            // label is dereferenced here before the null check below, so a sender that is not a
             // Label throws at this line.
-            var layout = btn.Parent;
-            if (btn != null)
+            var layout = label.Parent;
+            if (label != null)
             {
-                var type = btn.Text;
+                var type = label.Text;
                 switch (type)
                 {
                     case "Road":

@@ -105,8 +105,8 @@ namespace DorteRel.Views
                     // hidden again whether the delete succeeds or fails.
                     ai.IsRunning = true;
                     aiLayout.IsVisible = true;
-                    WebService _ws = new WebService();
-                    if (await _ws.DeleteObject(imei))
+                    WebService service = new WebService();
+                    if (await service.DeleteObject(imei))
                     {
                         // The tracker is looked up again after the server call because a refresh
                         // may have replaced or removed it. If it is gone, no toast is shown.

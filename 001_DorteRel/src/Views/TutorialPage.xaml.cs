@@ -37,7 +37,7 @@ namespace DorteRel.Views
 
             // Fourteen images at indexes 0 to 13; the last-page check in the position handler
             // depends on this count.
-            var toureducationalimages = new List<ImageSource>
+            var tutorialImages = new List<ImageSource>
             {
                 ImageSource.FromUri(new Uri(Constants.MAIN_SERVER_URL + "/Content/img/app_tutorials/app-1.jpg")),
                 ImageSource.FromUri(new Uri(Constants.MAIN_SERVER_URL + "/Content/img/app_tutorials/app-2.jpg")),
@@ -58,7 +58,7 @@ namespace DorteRel.Views
             };
 
 
-            carousel_tutorial.ItemsSource = toureducationalimages;
+            carousel_tutorial.ItemsSource = tutorialImages;
         }
 
         protected override void OnAppearing()
