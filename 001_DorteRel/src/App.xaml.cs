@@ -144,7 +144,7 @@ namespace DorteRel
 
         }
 
-        void OnInstallatedSaved(object sender, InstallationSavedEventArgs e)
+        void OnInstallationSaved(object sender, InstallationSavedEventArgs e)
         {
 
         }

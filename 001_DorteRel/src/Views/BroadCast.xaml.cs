@@ -19,7 +19,7 @@ namespace DorteRel.Views
         /// Closes the dialog through the AiForms dialog notifier; the Cancel button in the XAML is
         /// bound to this handler.
         /// </summary>
-        void Handle_Clicked(object sender, System.EventArgs e)
+        void Cancel_Clicked(object sender, System.EventArgs e)
         {
             this.DialogNotifier.Complete();
         }

@@ -12,7 +12,7 @@ namespace DorteRel.Views
         {
             InitializeComponent();
         }
-        void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        void Tutorial_Tapped(object sender, EventArgs e)
         {
             // Replacing MainPage discards this page, so back cannot return here; the
             // NavigationPage wrapper gives the tutorial its own navigation stack.

@@ -70,7 +70,7 @@ namespace DorteRel.Views
         {
             await Navigation.PushAsync(new PrivacyPage("UserAgreement"));
         }
-        async void ToolbarItem_Clicked(System.Object sender, System.EventArgs e)
+        async void Register_Tapped(System.Object sender, System.EventArgs e)
         {
             await Navigation.PushAsync(new RegisterPage());
         }

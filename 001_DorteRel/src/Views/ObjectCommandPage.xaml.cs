@@ -212,7 +212,7 @@ namespace DorteRel.Views
             }
         }
 
-        private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private void Expand_Tapped(object sender, EventArgs e)
         {
             stk_history.IsVisible = !stk_history.IsVisible;
             if (stk_history.IsVisible)
