@@ -33,7 +33,7 @@ namespace DorteRel.Tests
                 stops_duration = 300,
                 route_length = 20,
             };
-            var model = new HistoryModel { Historis = routes };
+            var model = new HistoryModel { Histories = routes };
 
             // On a phone eight hours west of the server's UTC.
             string zone = Environment.GetEnvironmentVariable("TZ");

@@ -18,13 +18,13 @@ namespace DorteRel.Customs
         /// The owner type is HistoryRoutePin rather than HistoryMap, and the default list is shared
         /// across instances.
         /// </summary>
-        public static readonly BindableProperty CustomPinsProperty = BindableProperty.Create("HistoryPins", typeof(List<HistoryRoutePin>),
+        public static readonly BindableProperty HistoryPinsProperty = BindableProperty.Create("HistoryPins", typeof(List<HistoryRoutePin>),
                                                                                   typeof(HistoryRoutePin), new List<HistoryRoutePin>(),
                                                                                   defaultBindingMode: BindingMode.OneWay);
         public List<HistoryRoutePin> HistoryPins
         {
-            get { return (List<HistoryRoutePin>)GetValue(CustomPinsProperty); }
-            set { SetValue(CustomPinsProperty, value); }
+            get { return (List<HistoryRoutePin>)GetValue(HistoryPinsProperty); }
+            set { SetValue(HistoryPinsProperty, value); }
         }
 
         public HistoryMap()

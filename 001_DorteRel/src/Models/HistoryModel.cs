@@ -21,7 +21,7 @@ namespace DorteRel.Models
         public String ObjectName { get; set; }
         public DateTime From { get; set; }
         public DateTime To { get; set; }
-        public List<GPSObjectInfo> Historis { get; set; }
+        public List<GPSObjectInfo> Histories { get; set; }
 
         public List<HistoryData> HistoryDetails { get; set; }
         public HistorySummary Summary { get; set; }
@@ -33,13 +33,13 @@ namespace DorteRel.Models
         }
 
         /// <summary>
-        /// Splits Historis into alternating runs of zero and non-zero speed, then turns them into
+        /// Splits Histories into alternating runs of zero and non-zero speed, then turns them into
         /// Start, Parking/Moving and End entries.
         /// </summary>
         public void MakeHistoryData()
         {
             // Empty or null history leaves HistoryDetails as it was.
-            if (Historis == null || Historis.Count == 0) return;
+            if (Histories == null || Histories.Count == 0) return;
 
             List<List<GPSObjectInfo>> parkingList = new List<List<GPSObjectInfo>>();
             List<GPSObjectInfo> movingLine = null;
@@ -49,7 +49,7 @@ namespace DorteRel.Models
 
             // Each run closes when speed switches to or from zero; the final run closes where the
             // history ends.
-            foreach (var item in Historis)
+            foreach (var item in Histories)
             {
                 if(item.speed == 0)
                 {
@@ -85,13 +85,13 @@ namespace DorteRel.Models
 
             List<HistoryData> details = new List<HistoryData>();
 
-            var startTime = Helper.ConvertTimeZoneToDeviceTime(Historis[0].dt_tracker);
+            var startTime = Helper.ConvertTimeZoneToDeviceTime(Histories[0].dt_tracker);
             details.Add(new HistoryData()
             {
                 Route = RouteType.Start,
                 From = startTime,
                 To = startTime,
-                Data = new List<GPSObjectInfo>() { Historis[0] }
+                Data = new List<GPSObjectInfo>() { Histories[0] }
             });
 
             bool lastMoving = false;
@@ -130,7 +130,7 @@ namespace DorteRel.Models
                 }
             }
 
-            var last = Historis.Last();
+            var last = Histories.Last();
             details.Add(new HistoryData()
             {
                 Route = RouteType.End,
@@ -144,7 +144,7 @@ namespace DorteRel.Models
 
         /// <summary>
         /// Builds entries from server-computed stops and drives; start and end still come from
-        /// Historis, which must be filled first.
+        /// Histories, which must be filled first.
         /// </summary>
         public void MakeHistoryDataV1(HistoryResponse response)
         {
@@ -152,7 +152,7 @@ namespace DorteRel.Models
 
             List<HistoryData> details = new List<HistoryData>();
 
-            var start = Historis[0];
+            var start = Histories[0];
             details.Add(new HistoryData
             {
                 Route = RouteType.Start,
@@ -161,7 +161,7 @@ namespace DorteRel.Models
                 To = Helper.ConvertTimeZoneToDeviceTime( start.dt_tracker),
                 Lat = start.lat,
                 Lng = start.lng,
-                Data = new List<GPSObjectInfo>() { Historis[0] }
+                Data = new List<GPSObjectInfo>() { Histories[0] }
             });
 
             // Stop and drive times get the same device-time conversion as start and end.
@@ -191,7 +191,7 @@ namespace DorteRel.Models
                 });
             }
 
-            var end = Historis.Last();
+            var end = Histories.Last();
             details.Add(new HistoryData()
             {
                 Route = RouteType.End,
@@ -227,13 +227,13 @@ namespace DorteRel.Models
         {
             HistorySummary summary = new HistorySummary();
 
-            // Max throws on an empty Historis.
-            summary.TopSpeed = Historis.Max(s => s.speed);
+            // Max throws on an empty Histories.
+            summary.TopSpeed = Histories.Max(s => s.speed);
 
-            for (int id = 0; id < Historis.Count - 1; id++)
+            for (int id = 0; id < Histories.Count - 1; id++)
             {
-                var current = Historis[id];
-                var next = Historis[id + 1];
+                var current = Histories[id];
+                var next = Histories[id + 1];
                 var distance = Helper.GetDistanceFromPosition(current.lat, current.lng, next.lat, next.lng);
                 var time = (next.dt_tracker - current.dt_tracker).TotalSeconds;
                 if (current.speed == 0)

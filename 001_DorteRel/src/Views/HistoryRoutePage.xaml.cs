@@ -35,7 +35,7 @@ namespace DorteRel.Views
         {
             IList<Position> route = new List<Position>();
 
-            foreach (var s in Helper.myHistory.Historis)
+            foreach (var s in Helper.myHistory.Histories)
             {
                 route.Add(new Position(s.lat, s.lng));
             }
@@ -113,7 +113,7 @@ namespace DorteRel.Views
         private void FitMap()
         {
             //get min and max 
-            var positions = Helper.myHistory.Historis.Select(h => new Position(h.lat, h.lng));
+            var positions = Helper.myHistory.Histories.Select(h => new Position(h.lat, h.lng));
 
             List<double> lats = new List<double>();
             List<double> lngs = new List<double>();
@@ -122,7 +122,7 @@ namespace DorteRel.Views
                 lats.Add(position.Latitude);
                 lngs.Add(position.Longitude);
             }
-            // Min and Max throw InvalidOperationException when Historis is empty, so this page
+            // Min and Max throw InvalidOperationException when Histories is empty, so this page
             // expects at least one history point.
             double minLat = lats.Min();
             double maxLat = lats.Max();

@@ -125,7 +125,7 @@ namespace DorteRel.Views
                     ObjectName = obj.Name,
                     From = from,
                     To = to,
-                    Historis = data.routes,
+                    Histories = data.routes,
                 };
                 history.MakeHistoryDataV1(data);
                 history.MakeSummaryV1(data);

@@ -484,7 +484,7 @@ namespace DorteRel.Views
             ClearGeoFenceSet();
             geoFencePositions.Clear();
             IsSetGeofence = false;
-            stk_geofense.IsVisible = false;
+            stk_geofence.IsVisible = false;
             stk_clear.IsVisible = false;
         }
 
@@ -502,7 +502,7 @@ namespace DorteRel.Views
             else
             {
                 IsSetGeofence = true;
-                stk_geofense.IsVisible = true;
+                stk_geofence.IsVisible = true;
                 stk_clear.IsVisible = true;
             }
         }

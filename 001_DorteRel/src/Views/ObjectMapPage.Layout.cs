@@ -8,8 +8,8 @@ namespace DorteRel.Views
     {
         Label obj_name, obj_status, obj_update, obj_battery, lbl1, lbl2, lbl3;
         CustomMap map;
-        BoxView obj_barreryimg, box1, box2, box3;
-        StackLayout stk_geofense, stk_clear, stk_command, aiLayout;
+        BoxView obj_batteryimg, box1, box2, box3;
+        StackLayout stk_geofence, stk_clear, stk_command, aiLayout;
         RadioButton rad_z_1, rad_z_2;
         FrameEntry txt_zonename;
         Picker pic_zone;
@@ -114,13 +114,13 @@ namespace DorteRel.Views
                 Padding = new Thickness(0),
                 Spacing = 0
             };
-            obj_barreryimg = new BoxView
+            obj_batteryimg = new BoxView
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 Color = Color.FromHex("#00C000"),
                 VerticalOptions = LayoutOptions.Fill
             };
-            Grid.SetColumn(obj_barreryimg, 0);
+            Grid.SetColumn(obj_batteryimg, 0);
             Frame batteryFrame = new Frame
             {
                 BorderColor = (Color)LookupResource("GrayColor"),
@@ -129,7 +129,7 @@ namespace DorteRel.Views
                 WidthRequest = 30,
                 HasShadow = false,
                 Padding = new Thickness(2),
-                Content = obj_barreryimg
+                Content = obj_batteryimg
             };
             batteryLayout.Children.Add(batteryFrame);
             BoxView batteryTip = new BoxView
@@ -228,14 +228,14 @@ namespace DorteRel.Views
             root.Children.Add(mapTypeFrame);
 
             // Geofence panel
-            stk_geofense = new StackLayout
+            stk_geofence = new StackLayout
             {
                 IsVisible = false,
                 Padding = new Thickness(0),
                 BackgroundColor = (Color)LookupResource("SpliterColor")
             };
-            AbsoluteLayout.SetLayoutBounds(stk_geofense, new Rectangle(0, 1, 1, 0.3));
-            AbsoluteLayout.SetLayoutFlags(stk_geofense, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(stk_geofence, new Rectangle(0, 1, 1, 0.3));
+            AbsoluteLayout.SetLayoutFlags(stk_geofence, AbsoluteLayoutFlags.All);
 
             StackLayout hintLayout = new StackLayout
             {
@@ -264,7 +264,7 @@ namespace DorteRel.Views
             closeTap.Tapped += Cancel_Clicked;
             closeImage.GestureRecognizers.Add(closeTap);
             hintLayout.Children.Add(closeImage);
-            stk_geofense.Children.Add(hintLayout);
+            stk_geofence.Children.Add(hintLayout);
 
             StackLayout zoneLayout = new StackLayout
             {
@@ -344,7 +344,7 @@ namespace DorteRel.Views
             };
             submitButton.Clicked += Save_Clicked;
             zoneLayout.Children.Add(submitButton);
-            stk_geofense.Children.Add(zoneLayout);
+            stk_geofence.Children.Add(zoneLayout);
 
             StackLayout removeZoneLayout = new StackLayout
             {
@@ -376,8 +376,8 @@ namespace DorteRel.Views
             removeTap.Tapped += RemoveZone_Tapped;
             removeImage.GestureRecognizers.Add(removeTap);
             removeZoneLayout.Children.Add(removeImage);
-            stk_geofense.Children.Add(removeZoneLayout);
-            root.Children.Add(stk_geofense);
+            stk_geofence.Children.Add(removeZoneLayout);
+            root.Children.Add(stk_geofence);
 
             // Side buttons
             StackLayout geoFenceLayout = new StackLayout

@@ -41,7 +41,7 @@ namespace DorteRel.Views
         public ObjectMapPage()
         {
             InitializeComponent();
-            obj_barreryimg.Margin = new Thickness(0, 0, 30, 0);
+            obj_batteryimg.Margin = new Thickness(0, 0, 30, 0);
             if (Device.RuntimePlatform == "iOS")
             {
                 StrokeWidth = Constants.IOS_STROKE_WIDTH;
@@ -127,15 +127,15 @@ namespace DorteRel.Views
                     // Maps a 0 to 100 battery percentage onto a 30-unit bar by shrinking the right
                     // margin. For example, 50% gives 15, so the margin becomes 15.
                     int batteryLength = (int)((obj.Data.battery * 30) / 100);
-                    obj_barreryimg.Margin = new Thickness(0, 0, 30 - batteryLength, 0);
+                    obj_batteryimg.Margin = new Thickness(0, 0, 30 - batteryLength, 0);
                     obj_battery.Text = string.Format("{0}%", (int)obj.Data.battery);
                     if (obj.Data.battery < 20)
                     {
-                        obj_barreryimg.Color = Color.Red;
+                        obj_batteryimg.Color = Color.Red;
                     }
                     else
                     {
-                        obj_barreryimg.Color = Color.FromHex("#00c000");
+                        obj_batteryimg.Color = Color.FromHex("#00c000");
                     }
                 }
                 catch { };
@@ -444,7 +444,7 @@ namespace DorteRel.Views
             ClearGeoFenceSet();
             geoFencePositions.Clear();
             IsSetGeofence = false;
-            stk_geofense.IsVisible = false;
+            stk_geofence.IsVisible = false;
             stk_clear.IsVisible = false;
         }
         private void Cancel_Clicked(object sender, EventArgs e)
@@ -460,7 +460,7 @@ namespace DorteRel.Views
             else
             {
                 IsSetGeofence = true;
-                stk_geofense.IsVisible = true;
+                stk_geofence.IsVisible = true;
                 stk_clear.IsVisible = true;
             }
         }
