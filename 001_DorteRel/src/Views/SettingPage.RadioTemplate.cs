@@ -6,12 +6,12 @@ using Xamarin.Essentials;
 namespace DorteRel.Views
 {
     /// <summary>
-    /// settingパネルページクラス
+    /// The settings page.
     /// </summary>
     public partial class SettingPage : ContentPage
     {
         /// <summary>
-        /// ラジオボタン用テンプレート
+        /// The template of the radio buttons.
         /// </summary>
         private ControlTemplate CreateRadioButtonTemplate()
         {
@@ -104,7 +104,7 @@ namespace DorteRel.Views
         }
 
         /// <summary>
-        /// リソースからブラシを取得
+        /// A brush from the resources.
         /// </summary>
         private Brush FindBrush(string key)
         {
