@@ -13,15 +13,15 @@ namespace DorteRel.Views
             InitializeComponent();
             var history = Services.Helper.myHistory;
             List<HistoryListModel> itemList = new List<HistoryListModel>();
-            foreach (var his in history.HistoryDetails)
+            foreach (var detail in history.HistoryDetails)
             {
                 // A negative span (To before From) passes through unchecked and formats with
                 // negative parts.
-                double seconds = (his.To - his.From).TotalSeconds;
+                double seconds = (detail.To - detail.From).TotalSeconds;
                 HistoryListModel item = new HistoryListModel();
                 string information = "";
                 // Start and End are instants, so only Parking and Moving rows show a duration.
-                switch (his.Route)
+                switch (detail.Route)
                 {
                     case Models.RouteType.Start:
                         information = "";
@@ -42,7 +42,7 @@ namespace DorteRel.Views
                     default:
                         break;
                 }
-                item.StartTime = his.From.ToString("yyyy-MM-dd HH:mm:ss");
+                item.StartTime = detail.From.ToString("yyyy-MM-dd HH:mm:ss");
                 item.Information = information;
                 itemList.Add(item);
             }

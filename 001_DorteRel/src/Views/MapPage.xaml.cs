@@ -85,29 +85,29 @@ namespace DorteRel.Views
             // A tracker that has never reported has no fix to fit.
             var positions = Helper.myObjects.Where(s => s.Data != null).Select(s => new Position(s.Data.lat, s.Data.lng));
 
-            List<double> xs = new List<double>();
-            List<double> ys = new List<double>();
+            List<double> lats = new List<double>();
+            List<double> lngs = new List<double>();
 
             foreach(Position pos in positions)
             {
-                xs.Add(pos.Latitude);
-                ys.Add(pos.Longitude);
+                lats.Add(pos.Latitude);
+                lngs.Add(pos.Longitude);
             }
 
-            double x1 = xs.Min();
-            double x2 = xs.Max();
+            double minLat = lats.Min();
+            double maxLat = lats.Max();
 
-            double y1 = ys.Min();
-            double y2 = ys.Max();
+            double minLng = lngs.Min();
+            double maxLng = lngs.Max();
 
             // The centre is the midpoint of the bounding box of all vehicles. For example,
             // latitudes 54.0 and 54.2 give a centre latitude of 54.1.
-            double centerX = (x1 + x2) / 2;
-            double centerY = (y1 + y2) / 2;
+            double centerLat = (minLat + maxLat) / 2;
+            double centerLng = (minLng + maxLng) / 2;
 
             // The diagonal of the bounding box is used as the radius, so the span is roughly twice
             // the extent and every vehicle stays in view.
-            double dist = GeoCodeCalc.CalcDistance(x1, y1, x2, y2, GeoCodeCalcMeasurement.Kilometers);
+            double dist = GeoCodeCalc.CalcDistance(minLat, minLng, maxLat, maxLng, GeoCodeCalcMeasurement.Kilometers);
             // When all vehicles share one point the distance is 0. A zero-radius span is replaced
             // by a 1 km radius.
             if(dist == 0d)
@@ -115,7 +115,7 @@ namespace DorteRel.Views
                 dist = 1d;
             }
 
-            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(centerX, centerY), Distance.FromKilometers(dist)));
+            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(centerLat, centerLng), Distance.FromKilometers(dist)));
         }
 
         protected override void OnDisappearing()

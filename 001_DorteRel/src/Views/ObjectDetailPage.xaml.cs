@@ -33,23 +33,23 @@ namespace DorteRel.Views {
             var setting = await Services.Helper.GetSetting();
             // Matches on the IMEI from the "Imei" query parameter; with no match, every label
             // keeps its current text.
-            var ob = Services.Helper.myObjects.FirstOrDefault(s => s.Imei == MyImei);
-            if (ob != null) {
-                lbl_name.Text = ob.Name;
-                lbl_status.Text = ob.StatusString;
-                lbl_odometer.Text = ob.Odometer.ToString() + " m";
+            var obj = Services.Helper.myObjects.FirstOrDefault(s => s.Imei == MyImei);
+            if (obj != null) {
+                lbl_name.Text = obj.Name;
+                lbl_status.Text = obj.StatusString;
+                lbl_odometer.Text = obj.Odometer.ToString() + " m";
                 // Without position data, only name, status and odometer are updated.
-                if (ob.Data != null) {
-                    lbl_address.Text = ob.Data.address;
-                    lbl_altitude.Text = $"{ob.Data.altitude} m";
-                    lbl_angle.Text = $"{ob.Data.angle}°";
-                    lbl_position.Text = $"{ob.Data.lat}°, {ob.Data.lng}°";
-                    lbl_speed.Text = $"{ob.Data.speed}" + setting.GetSpeedUnit();
+                if (obj.Data != null) {
+                    lbl_address.Text = obj.Data.address;
+                    lbl_altitude.Text = $"{obj.Data.altitude} m";
+                    lbl_angle.Text = $"{obj.Data.angle}°";
+                    lbl_position.Text = $"{obj.Data.lat}°, {obj.Data.lng}°";
+                    lbl_speed.Text = $"{obj.Data.speed}" + setting.GetSpeedUnit();
                     // Both times are turned into device-local time and formatted with the current
                     // culture.
-                    lbl_dttracker.Text = Services.Helper.ConvertTimeZoneToDeviceTime(ob.Data.dt_tracker).ToString();
-                    lbl_dtserver.Text = Services.Helper.ConvertTimeZoneToDeviceTime(ob.Data.dt_server).ToString();
-                    lbl_battery.Text = $"{ob.Data.battery}%";
+                    lbl_dttracker.Text = Services.Helper.ConvertTimeZoneToDeviceTime(obj.Data.dt_tracker).ToString();
+                    lbl_dtserver.Text = Services.Helper.ConvertTimeZoneToDeviceTime(obj.Data.dt_server).ToString();
+                    lbl_battery.Text = $"{obj.Data.battery}%";
                 }
             }
         }
@@ -68,12 +68,12 @@ namespace DorteRel.Views {
 
         async void Ad_Tapped(object sender, EventArgs e) {
             // With nothing selected the tap does nothing.
-            var itm = carousel_ad.SelectedItem as Models.AdvertisementModel;
-            if (itm != null) {
+            var ad = carousel_ad.SelectedItem as Models.AdvertisementModel;
+            if (ad != null) {
                 // Catches any exception from building the Uri or opening the browser, and shows
                 // the same toast for each.
                 try {
-                    await Browser.OpenAsync(new Uri(itm.WebsiteUrl), BrowserLaunchMode.SystemPreferred);
+                    await Browser.OpenAsync(new Uri(ad.WebsiteUrl), BrowserLaunchMode.SystemPreferred);
                 } catch (Exception) {
                     DependencyService.Get<Toast>().Show("No browser may be installed on your device.");
                 }

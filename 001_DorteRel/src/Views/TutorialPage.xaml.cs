@@ -24,10 +24,10 @@ namespace DorteRel.Views
         /// Pass true on first run so that reaching the last image replaces the main page with the
         /// sign-in page.
         /// </summary>
-        public TutorialPage(bool FirstRun = false)
+        public TutorialPage(bool firstRun = false)
         {
             InitializeComponent();
-            IsFirstRun = FirstRun;
+            IsFirstRun = firstRun;
             InitPage();
         }
 
